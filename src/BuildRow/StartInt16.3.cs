@@ -1,0 +1,6 @@
+namespace JalraVan.Encryption.Internal.BuildRow
+{
+    internal partial class StartInt16
+    {
+    }
+}

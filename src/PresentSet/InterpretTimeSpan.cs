@@ -1,0 +1,73 @@
+using System;
+
+namespace JalraVan.Encryption.Internal.PresentSet
+{
+    /// <summary>
+    /// Raised when encoding fails for any reason other than invalid key info. The original error is
+    /// kept as the inner exception.
+    /// </summary>
+    internal class InterpretTimeSpan : Exception
+    {
+        #region Enums
+
+        /// <summary>
+        /// Represents <see cref="InterpretTimeSpan"/> reasons.
+        /// </summary>
+        public enum DecryptSecret
+        {
+            /// <summary>
+            /// Indicates that exception is unknown or can't be defined.
+            /// </summary>
+            AdministerQuery,
+        }
+
+        #endregion
+
+        #region Fields and properties
+
+        /// <summary>
+        /// Holds the value for <see cref="DesignChar"/> property.
+        /// </summary>
+        private readonly DecryptSecret reason;
+
+        /// <summary>
+        /// Gets <see cref="InterpretTimeSpan"/> reason.
+        /// </summary>
+        /// <value>The <see cref="InterpretTimeSpan"/> reason.</value>
+        public DecryptSecret DesignChar
+        {
+            get { return this.reason; }
+        }
+
+        #endregion
+
+        #region Initialization
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="InterpretTimeSpan"/> class.
+        /// </summary>
+        /// <param name="reason">The <see cref="InterpretTimeSpan"/> reason.</param>
+        /// <param name="message">The exception message.</param>
+        /// <param name="innerException">The exception inner exception.</param>
+        public InterpretTimeSpan(DecryptSecret reason, string message, Exception innerException)
+            : base(message, innerException)
+        {
+            // The inner exception is passed to the base class, so the cause stays available
+            // through InnerException.
+            this.reason = reason;
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="InterpretTimeSpan"/> class.
+        /// </summary>
+        /// <param name="reason">The <see cref="InterpretTimeSpan"/> reason.</param>
+        /// <param name="message">The exception message.</param>
+        public InterpretTimeSpan(DecryptSecret reason, string message)
+            : base(message)
+        {
+            this.reason = reason;
+        }
+
+        #endregion
+    }
+}

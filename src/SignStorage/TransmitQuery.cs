@@ -1,0 +1,69 @@
+using System;
+
+namespace JalraVan.Encryption.Internal.SignStorage
+{
+    /// <summary>
+    /// Raised when key info fails its checks before encoding starts. FinalizeLong rethrows it
+    /// unwrapped.
+    /// </summary>
+    internal class TransmitQuery : Exception
+    {
+        #region Enums
+
+        /// <summary>
+        /// Represents keys query.
+        /// </summary>
+        public enum ObserveView
+        {
+            /// <summary>
+            /// Indicates that the keys are invalid.
+            /// </summary>
+            ArrangeInteger,
+        }
+
+        #endregion
+
+        #region Fields and properties
+
+        /// <summary>
+        /// Holds the value for <see cref="StartAction"/> property.
+        /// </summary>
+        private readonly ObserveView query;
+
+        /// <summary>
+        /// Gets query for keys.
+        /// </summary>
+        /// <value>The query for keys.</value>
+        public ObserveView StartAction { get { return this.query; } }
+
+        #endregion
+
+        #region Initialization
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="TransmitQuery"/> class.
+        /// </summary>
+        /// <param name="query">The query for keys method.</param>
+        /// <param name="message">The message.</param>
+        /// <param name="innerException">The inner exception.</param>
+        public TransmitQuery(ObserveView query, string message, Exception innerException)
+            : base(message, innerException)
+        {
+            // The query value comes from ObserveView, which has a single member.
+            this.query = query;
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="TransmitQuery"/> class.
+        /// </summary>
+        /// <param name="query">The query for keys method.</param>
+        /// <param name="message">The exception message.</param>
+        public TransmitQuery(ObserveView query, string message)
+            : base(message)
+        {
+            this.query = query;
+        }
+
+        #endregion
+    }
+}

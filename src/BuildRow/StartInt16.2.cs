@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using JalraVan.Encryption.Internal.ApplicationForm;
 using JalraVan.Encryption.Internal.ClearDatabase;
 using JalraVan.Encryption.Internal.DequeueInt16;
 using JalraVan.Encryption.Internal.EndWindow;
@@ -61,17 +60,17 @@ namespace JalraVan.Encryption.Internal.BuildRow {
             out byte[] EvaluateSubroutine,
             out bool StopLicense)
         {
-            var symmetricKey = WriteDictionary.EvaluateSource(RecordStorage);
+            var symmetricKey = SignedLicense.Deserialize(RecordStorage);
 
-            if (symmetricKey.PopCustomer(DebugConfiguration).ConfirmRequest)
+            if (symmetricKey.CheckWithKeyXml(DebugConfiguration).IsValid)
             {
                 StopLicense = true;
-                EvaluateSubroutine = symmetricKey.TransformSignature;
+                EvaluateSubroutine = symmetricKey.DecodedLicense;
             }
-            else if (symmetricKey.PopCustomer(RecordCache).ConfirmRequest)
+            else if (symmetricKey.CheckWithKeyXml(RecordCache).IsValid)
             {
                 StopLicense = false;
-                EvaluateSubroutine = symmetricKey.TransformSignature;
+                EvaluateSubroutine = symmetricKey.DecodedLicense;
             }
             else
             {
@@ -89,11 +88,11 @@ namespace JalraVan.Encryption.Internal.BuildRow {
 
             if (
                 InstallInstance == null ||
-                InstallInstance.PresentHash != WaitForSingle.DequeueError)
+                InstallInstance.Kind != WaitForSingle.DequeueError)
                 throw new Exception();
 
             byte[] AuthenticateRow, AddFile;
-            MinimizeMemoryStream(((PrepareFile)(object) InstallInstance).RemoveDate, out AuthenticateRow, out AddFile);
+            MinimizeMemoryStream(((NullableStringValue)(object) InstallInstance).Value, out AuthenticateRow, out AddFile);
 
             if (!AuthenticateRow.SequenceEqual(DecypherFunction) ||
                 !AddFile.SequenceEqual(CompileSubroutine))

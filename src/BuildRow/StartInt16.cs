@@ -41,10 +41,10 @@ namespace JalraVan.Encryption.Internal.BuildRow
 
                 DocumentGrid(enableSession, key, out session);
 
-                BeginConfiguration nc = new BeginConfiguration();
+                LicenseBlock nc = new LicenseBlock();
                 // A non-null result replaces session; a null result leaves the original session in
                 // use.
-                byte[] myresp = nc.DesignList(session, null);
+                byte[] myresp = nc.DecodeBytes(session, null);
                 if (myresp != null)
                     session = myresp;
 
@@ -63,18 +63,18 @@ namespace JalraVan.Encryption.Internal.BuildRow
 
                 // The date check runs only when the reply carries this value. A failure throws, so
                 // the method returns false.
-                ClearWindow? ci = ad.VerifyVariable;
+                ValidityPeriod? ci = ad.VerifyVariable;
                 if (ci != null)
                 {
-                    if (!ci.Value.InvalidateDialog(DateTimeOffset.Now))
+                    if (!ci.Value.Contains(DateTimeOffset.Now))
                         throw new Exception();
                 }
 
 
-                ClearDictionary? cd = ad.NegotiateInt32;
+                VersionRange? cd = ad.NegotiateInt32;
                 if (cd != null)
                 {
-                    if (!cd.Value.CertifySHA1(1, 2))
+                    if (!cd.Value.Contains(1, 2))
                         throw new Exception();
                 }
 

@@ -27,14 +27,14 @@ namespace JalraVan.Encryption.Internal.EndWindow
 
                 // The identifiers and the creation time are required. A missing key throws
                 // KeyNotFoundException rather than returning a default.
-                NotifySet setting = GetTypedValue<NotifySet>(key, ThrowMissingKey<NotifySet>);
-                return setting.FinishMessage;
+                GuidValue setting = GetTypedValue<GuidValue>(key, ThrowMissingKey<GuidValue>);
+                return setting.Value;
             }
             set
             {
                 string key = ClearDatabase.NegotiateGrid.ConfirmCharacter();
 
-                Values[key] = NotifySet.EnqueueResponse(value);
+                Values[key] = GuidValue.Format(value);
             }
         }
         internal Guid SecondaryId
@@ -43,14 +43,14 @@ namespace JalraVan.Encryption.Internal.EndWindow
             {
                 string key = ClearDatabase.NegotiateGrid.IntroduceList();
 
-                NotifySet setting = GetTypedValue<NotifySet>(key, ThrowMissingKey<NotifySet>);
-                return setting.FinishMessage;
+                GuidValue setting = GetTypedValue<GuidValue>(key, ThrowMissingKey<GuidValue>);
+                return setting.Value;
             }
             set
             {
                 string key = ClearDatabase.NegotiateGrid.IntroduceList();
 
-                Values[key] = NotifySet.EnqueueResponse(value);
+                Values[key] = GuidValue.Format(value);
             }
         }
         internal DateTimeOffset CreationTime
@@ -59,14 +59,14 @@ namespace JalraVan.Encryption.Internal.EndWindow
             {
                 string key = ClearDatabase.NegotiateGrid.ParseLicense();
 
-                PresentSet.WriteFile setting = GetTypedValue<PresentSet.WriteFile>(key, ThrowMissingKey<PresentSet.WriteFile>);
-                return setting.PrepareStorage;
+                PresentSet.DateTimeValue setting = GetTypedValue<PresentSet.DateTimeValue>(key, ThrowMissingKey<PresentSet.DateTimeValue>);
+                return setting.Value;
             }
             set
             {
                 string key = ClearDatabase.NegotiateGrid.ParseLicense();
 
-                Values[key] = PresentSet.WriteFile.ComputeConsole(value);
+                Values[key] = PresentSet.DateTimeValue.Format(value);
             }
         }
         internal string FirstText
@@ -76,14 +76,14 @@ namespace JalraVan.Encryption.Internal.EndWindow
                 string key = ClearDatabase.NegotiateGrid.EnqueueAttachment();
 
                 // Optional text. Returns null when the key is absent.
-                PushAction.PrepareFile setting = GetTypedValue<PushAction.PrepareFile>(key, DefaultValue<PushAction.PrepareFile>);
-                return setting != null ? setting.RemoveDate : null;
+                PushAction.NullableStringValue setting = GetTypedValue<PushAction.NullableStringValue>(key, DefaultValue<PushAction.NullableStringValue>);
+                return setting != null ? setting.Value : null;
             }
             set
             {
                 string key = ClearDatabase.NegotiateGrid.EnqueueAttachment();
 
-                Values[key] = PushAction.PrepareFile.InvalidateInteger(value);
+                Values[key] = PushAction.NullableStringValue.Format(value);
             }
         }
         internal string SecondText
@@ -92,14 +92,14 @@ namespace JalraVan.Encryption.Internal.EndWindow
             {
                 string key = ClearDatabase.NegotiateGrid.MaximizeCache();
 
-                PushAction.PrepareFile setting = GetTypedValue<PushAction.PrepareFile>(key, DefaultValue<PushAction.PrepareFile>);
-                return setting != null ? setting.RemoveDate : null;
+                PushAction.NullableStringValue setting = GetTypedValue<PushAction.NullableStringValue>(key, DefaultValue<PushAction.NullableStringValue>);
+                return setting != null ? setting.Value : null;
             }
             set
             {
                 string key = ClearDatabase.NegotiateGrid.MaximizeCache();
 
-                Values[key] = PushAction.PrepareFile.InvalidateInteger(value);
+                Values[key] = PushAction.NullableStringValue.Format(value);
             }
         }
         internal string ThirdText
@@ -108,17 +108,17 @@ namespace JalraVan.Encryption.Internal.EndWindow
             {
                 string key = ClearDatabase.NegotiateGrid.VerifyLicense();
 
-                PushAction.PrepareFile setting = GetTypedValue<PushAction.PrepareFile>(key, DefaultValue<PushAction.PrepareFile>);
-                return setting != null ? setting.RemoveDate : null;
+                PushAction.NullableStringValue setting = GetTypedValue<PushAction.NullableStringValue>(key, DefaultValue<PushAction.NullableStringValue>);
+                return setting != null ? setting.Value : null;
             }
             set
             {
                 string key = ClearDatabase.NegotiateGrid.VerifyLicense();
 
-                Values[key] = PushAction.PrepareFile.InvalidateInteger(value);
+                Values[key] = PushAction.NullableStringValue.Format(value);
             }
         }
-        internal ObserveLong.ClearWindow? FirstOption
+        internal ObserveLong.ValidityPeriod? FirstOption
         {
             get
             {
@@ -126,8 +126,8 @@ namespace JalraVan.Encryption.Internal.EndWindow
 
                 // Returns null when the key is absent. The stored text must parse as this option's
                 // kind, or GetTypedValue throws.
-                SignStorage.SurveyTimeSpan setting = GetTypedValue<SignStorage.SurveyTimeSpan>(key, DefaultValue<SignStorage.SurveyTimeSpan>);
-                return setting?.ConfirmDialog;
+                SignStorage.DateRangeValue setting = GetTypedValue<SignStorage.DateRangeValue>(key, DefaultValue<SignStorage.DateRangeValue>);
+                return setting?.Value;
             }
             set
             {
@@ -141,17 +141,17 @@ namespace JalraVan.Encryption.Internal.EndWindow
                     return;
                 }
 
-                Values[key] = SignStorage.SurveyTimeSpan.NegotiateSignature(value.Value);
+                Values[key] = SignStorage.DateRangeValue.Format(value.Value);
             }
         }
-        internal BuildRow.ClearDictionary? SecondOption
+        internal BuildRow.VersionRange? SecondOption
         {
             get
             {
                 string key = ClearDatabase.NegotiateGrid.VerifyIEnumerable();
 
-                SupportMessage.MaximizeDateTime setting = GetTypedValue<SupportMessage.MaximizeDateTime>(key, DefaultValue<SupportMessage.MaximizeDateTime>);
-                return setting?.EnqueueFunc;
+                SupportMessage.IntegerPairRangeValue setting = GetTypedValue<SupportMessage.IntegerPairRangeValue>(key, DefaultValue<SupportMessage.IntegerPairRangeValue>);
+                return setting?.Value;
             }
             set
             {
@@ -163,7 +163,7 @@ namespace JalraVan.Encryption.Internal.EndWindow
                     return;
                 }
 
-                Values[key] = SupportMessage.MaximizeDateTime.EnqueueSHA1(value.Value);
+                Values[key] = SupportMessage.IntegerPairRangeValue.Format(value.Value);
             }
         }
         /// <summary>
@@ -171,7 +171,7 @@ namespace JalraVan.Encryption.Internal.EndWindow
         /// </summary>
         /// <param name="name">The name of the settings.</param>
         /// <param name="value">The value of the setting to add.</param>
-        internal void SetCustomValue(string name, CertifyStack value)
+        internal void SetCustomValue(string name, TypedValue value)
         {
             // Only this overload rejects a null value. The other custom setters check only the
             // name.
@@ -181,7 +181,7 @@ namespace JalraVan.Encryption.Internal.EndWindow
             // Custom entries are stored under a fixed prefix plus the caller's name. This keeps
             // them apart from the built-in keys, and the Get methods below add the same prefix.
             var key = ClearDatabase.NegotiateGrid.CypherSingle() + name;
-            Values[key] = value.PrepareObserver();
+            Values[key] = value.Serialize();
         }
         /// <summary>
         /// Adds a setting of type <see cref="T:System.Guid" /> to the settings.
@@ -193,7 +193,7 @@ namespace JalraVan.Encryption.Internal.EndWindow
             if (name == null) throw new ArgumentNullException(ClearDatabase.NegotiateGrid.CompileMethod());
 
             var key = ClearDatabase.NegotiateGrid.CypherSingle() + name;
-            Values[key] = NotifySet.EnqueueResponse(value);
+            Values[key] = GuidValue.Format(value);
         }
         /// <summary>
         /// Adds a setting of type <see cref="T:System.Nullable<System.Boolean>" /> to the user settings.
@@ -205,7 +205,7 @@ namespace JalraVan.Encryption.Internal.EndWindow
             if (name == null) throw new ArgumentNullException(ClearDatabase.NegotiateGrid.CompileMethod());
 
             var key = ClearDatabase.NegotiateGrid.CypherSingle() + name;
-            Values[key] = ClearDatabase.EvaluateSignature.SurveySecret(value);
+            Values[key] = ClearDatabase.NullableBooleanValue.Format(value);
         }
         /// <summary>
         /// Adds a setting of type <see cref="T:System.String" /> to the user settings.
@@ -217,7 +217,7 @@ namespace JalraVan.Encryption.Internal.EndWindow
             if (name == null) throw new ArgumentNullException(ClearDatabase.NegotiateGrid.CompileMethod());
 
             var key = ClearDatabase.NegotiateGrid.CypherSingle() + name;
-            Values[key] = PushAction.PrepareFile.InvalidateInteger(value);
+            Values[key] = PushAction.NullableStringValue.Format(value);
         }
         /// <summary>
         /// Adds a setting of type <see cref="T:System.Collections.Generic.List<System.String>" /> to the user settings.
@@ -229,7 +229,7 @@ namespace JalraVan.Encryption.Internal.EndWindow
             if (name == null) throw new ArgumentNullException(ClearDatabase.NegotiateGrid.CompileMethod());
 
             var key = ClearDatabase.NegotiateGrid.CypherSingle() + name;
-            Values[key] = CypherIEnumerable.TransmitInteger.EliminateUser(value);
+            Values[key] = CypherIEnumerable.StringListValue.Format(value);
         }
         /// <summary>
         /// Adds a setting of type <see cref="T:System.DateTimeOffset" /> to the user settings.
@@ -241,43 +241,43 @@ namespace JalraVan.Encryption.Internal.EndWindow
             if (name == null) throw new ArgumentNullException(ClearDatabase.NegotiateGrid.CompileMethod());
 
             var key = ClearDatabase.NegotiateGrid.CypherSingle() + name;
-            Values[key] = PresentSet.WriteFile.ComputeConsole(value);
+            Values[key] = PresentSet.DateTimeValue.Format(value);
         }
         /// <summary>
-        /// Adds a setting of type <see cref="T:JalraVan.Encryption.Internal.ObserveLong.ClearWindow" /> to the user settings.
+        /// Adds a setting of type <see cref="T:JalraVan.Encryption.Internal.ObserveLong.ValidityPeriod" /> to the user settings.
         /// </summary>
         /// <param name="name">The name of the settings.</param>
         /// <param name="value">The value of the setting to add.</param>
-        internal void SetCustomFirstOption(string name, ObserveLong.ClearWindow value)
+        internal void SetCustomFirstOption(string name, ObserveLong.ValidityPeriod value)
         {
             if (name == null) throw new ArgumentNullException(ClearDatabase.NegotiateGrid.CompileMethod());
 
             var key = ClearDatabase.NegotiateGrid.CypherSingle() + name;
-            Values[key] = SignStorage.SurveyTimeSpan.NegotiateSignature(value);
+            Values[key] = SignStorage.DateRangeValue.Format(value);
         }
         /// <summary>
-        /// Adds a setting of type <see cref="T:JalraVan.Encryption.Internal.SupportMessage.InvalidateVariable" /> to the user settings.
+        /// Adds a setting of type <see cref="T:JalraVan.Encryption.Internal.SupportMessage.MajorMinorVersion" /> to the user settings.
         /// </summary>
         /// <param name="name">The name of the settings.</param>
         /// <param name="value">The value of the setting to add.</param>
-        internal void SetCustomThirdOption(string name, SupportMessage.InvalidateVariable value)
+        internal void SetCustomThirdOption(string name, SupportMessage.MajorMinorVersion value)
         {
             if (name == null) throw new ArgumentNullException(ClearDatabase.NegotiateGrid.CompileMethod());
 
             var key = ClearDatabase.NegotiateGrid.CypherSingle() + name;
-            Values[key] = ObserveLong.CertifySet.DecypherSubroutine(value);
+            Values[key] = ObserveLong.IntegerPairValue.Format(value);
         }
         /// <summary>
-        /// Adds a setting of type <see cref="T:JalraVan.Encryption.Internal.BuildRow.ClearDictionary" /> to the settings.
+        /// Adds a setting of type <see cref="T:JalraVan.Encryption.Internal.BuildRow.VersionRange" /> to the settings.
         /// </summary>
         /// <param name="name">The name of the settings.</param>
         /// <param name="value">The value of the setting to add.</param>
-        internal void SetCustomSecondOption(string name, BuildRow.ClearDictionary value)
+        internal void SetCustomSecondOption(string name, BuildRow.VersionRange value)
         {
             if (name == null) throw new ArgumentNullException(ClearDatabase.NegotiateGrid.CompileMethod());
 
             var key = ClearDatabase.NegotiateGrid.CypherSingle() + name;
-            Values[key] = SupportMessage.MaximizeDateTime.EnqueueSHA1(value);
+            Values[key] = SupportMessage.IntegerPairRangeValue.Format(value);
         }
         /// <summary>
         /// Holds only the three strings given to it. It exists so the constructor's suppression
@@ -507,7 +507,7 @@ namespace JalraVan.Encryption.Internal.EndWindow
         /// Fallback for required keys. It never returns.
         /// </summary>
         private static T ThrowMissingKey<T>(string key)
-            where T : CertifyStack
+            where T : TypedValue
         {
             throw new KeyNotFoundException(ClearDatabase.NegotiateGrid.ActivateDictionary() + key + ClearDatabase.NegotiateGrid.ManageDialog());
         }
@@ -515,23 +515,23 @@ namespace JalraVan.Encryption.Internal.EndWindow
         /// Fallback for optional keys. It returns null, since T is a reference type.
         /// </summary>
         private static T DefaultValue<T>(string key)
-            where T : CertifyStack
+            where T : TypedValue
         {
             return default(T);
         }
         /// <summary>
         /// Wraps the stored text without parsing, so the caller sees exactly what was saved.
         /// </summary>
-        private SendLicense FindRawValue(string key)
+        private StringValue FindRawValue(string key)
         {
             if (!Values.TryGetValue(key, out var text))
             {
                 return null;
             }
 
-            return new SendLicense(text);
+            return new StringValue(text);
         }
-        private CertifyStack FindValue(string key)
+        private TypedValue FindValue(string key)
         {
             if (!Values.TryGetValue(key, out var text))
             {
@@ -544,49 +544,49 @@ namespace JalraVan.Encryption.Internal.EndWindow
         /// The order of these attempts matters. Text accepted by more than one parser becomes the
         /// first matching kind. Text no parser accepts is kept raw.
         /// </summary>
-        private static CertifyStack ParseValue(string text)
+        private static TypedValue ParseValue(string text)
         {
-            if (NotifySet.AdministerRequest(text, out var guidValue))
+            if (GuidValue.TryParse(text, out var guidValue))
             {
-                return new NotifySet(guidValue);
+                return new GuidValue(guidValue);
             }
 
-            if (ClearDatabase.EvaluateSignature.AdministerConsole(text, out var booleanValue))
+            if (ClearDatabase.NullableBooleanValue.TryParse(text, out var booleanValue))
             {
-                return new ClearDatabase.EvaluateSignature(booleanValue);
+                return new ClearDatabase.NullableBooleanValue(booleanValue);
             }
 
-            if (PushAction.PrepareFile.StopSecret(text, out var stringValue))
+            if (PushAction.NullableStringValue.TryParse(text, out var stringValue))
             {
-                return new PushAction.PrepareFile(stringValue);
+                return new PushAction.NullableStringValue(stringValue);
             }
 
-            if (CypherIEnumerable.TransmitInteger.CypherMenu(text, out var listValue))
+            if (CypherIEnumerable.StringListValue.TryParse(text, out var listValue))
             {
-                return new CypherIEnumerable.TransmitInteger(listValue);
+                return new CypherIEnumerable.StringListValue(listValue);
             }
 
-            if (PresentSet.WriteFile.EvaluateFile(text, out var dateValue))
+            if (PresentSet.DateTimeValue.TryParse(text, out var dateValue))
             {
-                return new PresentSet.WriteFile(dateValue);
+                return new PresentSet.DateTimeValue(dateValue);
             }
 
-            if (SignStorage.SurveyTimeSpan.InvalidateMethod(text, out var firstOptionValue))
+            if (SignStorage.DateRangeValue.TryParse(text, out var firstOptionValue))
             {
-                return new SignStorage.SurveyTimeSpan(firstOptionValue);
+                return new SignStorage.DateRangeValue(firstOptionValue);
             }
 
-            if (ObserveLong.CertifySet.RecordList(text, out var thirdOptionValue))
+            if (ObserveLong.IntegerPairValue.TryParse(text, out var thirdOptionValue))
             {
-                return new ObserveLong.CertifySet(thirdOptionValue);
+                return new ObserveLong.IntegerPairValue(thirdOptionValue);
             }
 
-            if (SupportMessage.MaximizeDateTime.DebugParser(text, out var secondOptionValue))
+            if (SupportMessage.IntegerPairRangeValue.TryParse(text, out var secondOptionValue))
             {
-                return new SupportMessage.MaximizeDateTime(secondOptionValue);
+                return new SupportMessage.IntegerPairRangeValue(secondOptionValue);
             }
 
-            return new SendLicense(text);
+            return new StringValue(text);
         }
         /// <summary>
         /// Looks up a key and checks that its parsed kind matches T. A missing key goes to the
@@ -594,7 +594,7 @@ namespace JalraVan.Encryption.Internal.EndWindow
         /// converting.
         /// </summary>
         private T GetTypedValue<T>(string key, Func<string, T> fallback)
-            where T : CertifyStack
+            where T : TypedValue
         {
             if (!Values.TryGetValue(key, out var text))
             {
@@ -603,21 +603,21 @@ namespace JalraVan.Encryption.Internal.EndWindow
 
             // Asking for the raw type skips parsing and the kind check, so it works for any stored
             // text.
-            if (typeof(T) == typeof(SendLicense))
+            if (typeof(T) == typeof(StringValue))
             {
-                return (T)(object)new SendLicense(text);
+                return (T)(object)new StringValue(text);
             }
 
-            CertifyStack value = FindValue(key);
+            TypedValue value = FindValue(key);
             if (value == null)
             {
                 return fallback(key);
             }
 
-            switch (value.PresentHash)
+            switch (value.Kind)
             {
                 case WaitForSingle.WriteWindow:
-                    if (typeof(T) != typeof(PresentSet.WriteFile))
+                    if (typeof(T) != typeof(PresentSet.DateTimeValue))
                     {
                         throw new InvalidOperationException(ClearDatabase.NegotiateGrid.FinishTime());
                     }
@@ -625,7 +625,7 @@ namespace JalraVan.Encryption.Internal.EndWindow
                     break;
 
                 case WaitForSingle.SignGrid:
-                    if (typeof(T) != typeof(SignStorage.SurveyTimeSpan))
+                    if (typeof(T) != typeof(SignStorage.DateRangeValue))
                     {
                         throw new InvalidOperationException(ClearDatabase.NegotiateGrid.FinishTime());
                     }
@@ -633,7 +633,7 @@ namespace JalraVan.Encryption.Internal.EndWindow
                     break;
 
                 case WaitForSingle.WriteVariable:
-                    if (typeof(T) != typeof(NotifySet))
+                    if (typeof(T) != typeof(GuidValue))
                     {
                         throw new InvalidOperationException(ClearDatabase.NegotiateGrid.FinishTime());
                     }
@@ -641,7 +641,7 @@ namespace JalraVan.Encryption.Internal.EndWindow
                     break;
 
                 case WaitForSingle.DestroyApplication:
-                    if (typeof(T) != typeof(ClearDatabase.EvaluateSignature))
+                    if (typeof(T) != typeof(ClearDatabase.NullableBooleanValue))
                     {
                         throw new InvalidOperationException(ClearDatabase.NegotiateGrid.FinishTime());
                     }
@@ -649,7 +649,7 @@ namespace JalraVan.Encryption.Internal.EndWindow
                     break;
 
                 case WaitForSingle.DequeueError:
-                    if (typeof(T) != typeof(PushAction.PrepareFile))
+                    if (typeof(T) != typeof(PushAction.NullableStringValue))
                     {
                         throw new InvalidOperationException(ClearDatabase.NegotiateGrid.FinishTime());
                     }
@@ -657,7 +657,7 @@ namespace JalraVan.Encryption.Internal.EndWindow
                     break;
 
                 case WaitForSingle.EliminateString:
-                    if (typeof(T) != typeof(CypherIEnumerable.TransmitInteger))
+                    if (typeof(T) != typeof(CypherIEnumerable.StringListValue))
                     {
                         throw new InvalidOperationException(ClearDatabase.NegotiateGrid.FinishTime());
                     }
@@ -665,7 +665,7 @@ namespace JalraVan.Encryption.Internal.EndWindow
                     break;
 
                 case WaitForSingle.VerifyRecord:
-                    if (typeof(T) != typeof(ObserveLong.CertifySet))
+                    if (typeof(T) != typeof(ObserveLong.IntegerPairValue))
                     {
                         throw new InvalidOperationException(ClearDatabase.NegotiateGrid.FinishTime());
                     }
@@ -673,7 +673,7 @@ namespace JalraVan.Encryption.Internal.EndWindow
                     break;
 
                 case WaitForSingle.MinimizeDate:
-                    if (typeof(T) != typeof(SupportMessage.MaximizeDateTime))
+                    if (typeof(T) != typeof(SupportMessage.IntegerPairRangeValue))
                     {
                         throw new InvalidOperationException(ClearDatabase.NegotiateGrid.FinishTime());
                     }
@@ -692,7 +692,7 @@ namespace JalraVan.Encryption.Internal.EndWindow
 
             return (T)(object)value;
         }
-        internal CertifyStack GetCustomValue(string name)
+        internal TypedValue GetCustomValue(string name)
         {
             // A null name is not checked here; concatenation turns it into an empty string, so the
             // lookup uses the bare prefix.
@@ -700,13 +700,13 @@ namespace JalraVan.Encryption.Internal.EndWindow
 
             return FindValue(key);
         }
-        internal SendLicense GetCustomRawValue(string name)
+        internal StringValue GetCustomRawValue(string name)
         {
             string key = ClearDatabase.NegotiateGrid.CypherSingle() + name;
 
             return FindRawValue(key);
         }
-        internal IEnumerable<KeyValuePair<string, CertifyStack>> CustomValues
+        internal IEnumerable<KeyValuePair<string, TypedValue>> CustomValues
         {
             get
             {
@@ -722,7 +722,7 @@ namespace JalraVan.Encryption.Internal.EndWindow
 
                         // The pair's key is the full stored key, prefix included, not the bare
                         // custom name.
-                        yield return new KeyValuePair<string, CertifyStack>(key, FindValue(customKey));
+                        yield return new KeyValuePair<string, TypedValue>(key, FindValue(customKey));
                     }
                 }
                 yield break;

@@ -9,9 +9,9 @@ namespace JalraVan.Encryption.Internal.ObserveLong
 {
     internal class IntegerPairValue : TypedValue
     {
-        private InvalidateVariable currentValue;
+        private MajorMinorVersion currentValue;
         
-        internal IntegerPairValue(InvalidateVariable value)
+        internal IntegerPairValue(MajorMinorVersion value)
         {
             Value = value;
         }
@@ -19,7 +19,7 @@ namespace JalraVan.Encryption.Internal.ObserveLong
 
         internal override WaitForSingle Kind => WaitForSingle.VerifyRecord;
         
-        internal InvalidateVariable Value
+        internal MajorMinorVersion Value
         {
             get
             {
@@ -36,10 +36,10 @@ namespace JalraVan.Encryption.Internal.ObserveLong
         /// Writes ArrangeFunc, then ReadFunction, then DesignString, using InvariantCulture so the
         /// digits and sign do not vary with culture.
         /// </summary>
-        internal static string Format(InvalidateVariable value)
+        internal static string Format(MajorMinorVersion value)
         {
-            return NegotiateGrid.DestroyView() + value.ArrangeFunc.ToString(
-                CultureInfo.InvariantCulture) + NegotiateGrid.ReadFunction() + value.DesignString.ToString(
+            return NegotiateGrid.DestroyView() + value.Major.ToString(
+                CultureInfo.InvariantCulture) + NegotiateGrid.ReadFunction() + value.Minor.ToString(
                 CultureInfo.InvariantCulture);
         }
 
@@ -55,7 +55,7 @@ namespace JalraVan.Encryption.Internal.ObserveLong
         /// the second part, which int.Parse rejects. NumberStyles.Integer allows surrounding
         /// whitespace and a leading sign.
         /// </summary>
-        internal static bool TryParse(string text, out InvalidateVariable result)
+        internal static bool TryParse(string text, out MajorMinorVersion result)
         {
             if (text != null && text.Length > 2 && text[0] == 'V' && text[
                 1] == '|')
@@ -71,7 +71,7 @@ namespace JalraVan.Encryption.Internal.ObserveLong
                 {
                     // A number outside the Int32 range raises OverflowException, which neither
                     // catch clause converts.
-                    result = new InvalidateVariable(int.Parse(parts[0], NumberStyles.Integer,
+                    result = new MajorMinorVersion(int.Parse(parts[0], NumberStyles.Integer,
                         CultureInfo.InvariantCulture), int.Parse(parts[1], NumberStyles.Integer,
                         CultureInfo.InvariantCulture));
                 }
@@ -87,7 +87,7 @@ namespace JalraVan.Encryption.Internal.ObserveLong
                 return true;
             }
 
-            result = default(InvalidateVariable);
+            result = default(MajorMinorVersion);
             return false;
         }
     }

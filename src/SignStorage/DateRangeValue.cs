@@ -10,9 +10,9 @@ namespace JalraVan.Encryption.Internal.SignStorage
 {
     internal class DateRangeValue : TypedValue
     {
-        private ClearWindow currentValue;
+        private ValidityPeriod currentValue;
         
-        internal DateRangeValue(ClearWindow value)
+        internal DateRangeValue(ValidityPeriod value)
         {
             Value = value;
         }
@@ -20,7 +20,7 @@ namespace JalraVan.Encryption.Internal.SignStorage
 
         internal override WaitForSingle Kind => WaitForSingle.SignGrid;
         
-        internal ClearWindow Value
+        internal ValidityPeriod Value
         {
             get => currentValue;
             set => currentValue = value;
@@ -31,12 +31,12 @@ namespace JalraVan.Encryption.Internal.SignStorage
         /// Start and end are joined by ReadFunction, each written with FinalizeLicense and
         /// InvariantCulture to match what TryParse parses.
         /// </summary>
-        internal static string Format(ClearWindow value) => NegotiateGrid.DecryptActivation() +
-                                                            value.SurveyLicense.ToString(
+        internal static string Format(ValidityPeriod value) => NegotiateGrid.DecryptActivation() +
+                                                            value.NotBefore.ToString(
                                                                 NegotiateGrid.FinalizeLicense(),
                                                                 CultureInfo.InvariantCulture) +
                                                             NegotiateGrid.ReadFunction() +
-                                                            value.DecryptChar.ToString(
+                                                            value.NotAfter.ToString(
                                                                 NegotiateGrid.FinalizeLicense(),
                                                                 CultureInfo.InvariantCulture);
 
@@ -48,7 +48,7 @@ namespace JalraVan.Encryption.Internal.SignStorage
         /// DR| is followed by two timestamps split at the first |. Any further | stays in the
         /// second part, which ParseExact then rejects. DR| alone yields one part and throws.
         /// </summary>
-        internal static bool TryParse(string text, out ClearWindow result)
+        internal static bool TryParse(string text, out ValidityPeriod result)
         {
             if (text != null && text.Length > 2 && text[0] == 'D' && text[1] ==
                 'R' && text[2] == '|')
@@ -62,8 +62,8 @@ namespace JalraVan.Encryption.Internal.SignStorage
 
                 try
                 {
-                    // The two parts go to the ClearWindow constructor in text order.
-                    result = new ClearWindow(DateTimeOffset.ParseExact(parts[0],
+                    // The two parts go to the ValidityPeriod constructor in text order.
+                    result = new ValidityPeriod(DateTimeOffset.ParseExact(parts[0],
                         NegotiateGrid.FinalizeLicense(),
                         CultureInfo.InvariantCulture), DateTimeOffset.ParseExact(parts[1],
                         NegotiateGrid.FinalizeLicense(),
@@ -81,7 +81,7 @@ namespace JalraVan.Encryption.Internal.SignStorage
                 return true;
             }
 
-            result = default(ClearWindow);
+            result = default(ValidityPeriod);
             return false;
         }
     }

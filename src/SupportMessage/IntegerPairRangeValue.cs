@@ -10,9 +10,9 @@ namespace JalraVan.Encryption.Internal.SupportMessage
 {
     internal class IntegerPairRangeValue : TypedValue
     {
-        private ClearDictionary currentValue;
+        private VersionRange currentValue;
         
-        internal IntegerPairRangeValue(ClearDictionary value)
+        internal IntegerPairRangeValue(VersionRange value)
         {
             Value = value;
         }
@@ -20,7 +20,7 @@ namespace JalraVan.Encryption.Internal.SupportMessage
 
         internal override WaitForSingle Kind => WaitForSingle.MinimizeDate;
         
-        internal ClearDictionary Value
+        internal VersionRange Value
         {
             get
             {
@@ -37,12 +37,12 @@ namespace JalraVan.Encryption.Internal.SupportMessage
         /// Four integers joined by ReadFunction, with CertifyMessage's two fields first, then
         /// TranslateActivation's two, all in invariant culture.
         /// </summary>
-        internal static string Format(ClearDictionary value)
+        internal static string Format(VersionRange value)
         {
-            return NegotiateGrid.DecryptParser() + value.CertifyMessage.ArrangeFunc.ToString(
-                CultureInfo.InvariantCulture) + NegotiateGrid.ReadFunction() + value.CertifyMessage.DesignString.ToString(CultureInfo.InvariantCulture) +
-                   NegotiateGrid.ReadFunction() + value.TranslateActivation.ArrangeFunc.ToString(
-                       CultureInfo.InvariantCulture) + NegotiateGrid.ReadFunction() + value.TranslateActivation.DesignString.ToString(CultureInfo.InvariantCulture);
+            return NegotiateGrid.DecryptParser() + value.Minimum.Major.ToString(
+                CultureInfo.InvariantCulture) + NegotiateGrid.ReadFunction() + value.Minimum.Minor.ToString(CultureInfo.InvariantCulture) +
+                   NegotiateGrid.ReadFunction() + value.Maximum.Major.ToString(
+                       CultureInfo.InvariantCulture) + NegotiateGrid.ReadFunction() + value.Maximum.Minor.ToString(CultureInfo.InvariantCulture);
         }
 
         internal override object BoxedValue => Value;
@@ -58,7 +58,7 @@ namespace JalraVan.Encryption.Internal.SupportMessage
         /// leaves 4|5 in the last part and throws, as does VR|1|2 with too few parts. Out-of-range
         /// numbers raise OverflowException unconverted.
         /// </summary>
-        internal static bool TryParse(string text, out ClearDictionary result)
+        internal static bool TryParse(string text, out VersionRange result)
         {
             if (text != null && text.Length > 3 && text[0] == 'V' &&
                 text[1] == 'R' && text[2] == '|')
@@ -72,7 +72,7 @@ namespace JalraVan.Encryption.Internal.SupportMessage
 
                 try
                 {
-                    result = new ClearDictionary(int.Parse(parts[0], NumberStyles.Integer,
+                    result = new VersionRange(int.Parse(parts[0], NumberStyles.Integer,
                         CultureInfo.InvariantCulture), int.Parse(parts[1], NumberStyles.Integer,
                         CultureInfo.InvariantCulture), int.Parse(parts[2], NumberStyles.Integer,
                         CultureInfo.InvariantCulture), int.Parse(parts[3], NumberStyles.Integer,
@@ -90,7 +90,7 @@ namespace JalraVan.Encryption.Internal.SupportMessage
                 return true;
             }
 
-            result = default(ClearDictionary);
+            result = default(VersionRange);
             return false;
         }
     }

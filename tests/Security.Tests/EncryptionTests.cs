@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using JalraVan.Encryption.Internal.CypherIEnumerable;
+using JalraVan.Encryption.Internal.ObserveLong;
+using JalraVan.Encryption.Internal.PresentSet;
+using JalraVan.Encryption.Internal.SignStorage;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// The encryption behind the licence check, from FinalizeLong.NotifyRow on, joined as
+    /// commands 10 and 11 join it.
+    /// </summary>
+    public class EncryptionTests
+    {
+        private static readonly byte[] Plain = Encoding.UTF8.GetBytes("the plain data");
+
+        private static byte[] Encrypt(InterpretQuery keys, StartInt32 options)
+        {
+            using (var input = new MemoryStream(Plain))
+            using (var output = new MemoryStream())
+            {
+                FinalizeLong.NotifyRow(DecypherDialog.MaximizeSubroutine(input, "a.txt", new DateTime(2026, 1, 2)), output, keys, options);
+                return output.ToArray();
+            }
+        }
+
+        [Fact]
+        public void OneKeyWithTheDefaultsAsCommandTenRunsIt()
+        {
+            byte[] encrypted = Encrypt(InterpretQuery.DestroyFunc(PgpKeys.Ring(PgpKeys.First), PgpKeys.First.KeyId),
+                StartInt32.DestroySignature.StopProcedure(true).EliminateDateTime(true).InitializeLicense(true));
+
+            PgpKeys.Message message = PgpKeys.Decrypt(encrypted, PgpKeys.First);
+            Assert.Equal(Plain, message.Data);
+            Assert.Equal("a.txt", message.FileName);
+            Assert.True(message.Armored);
+            Assert.True(message.Compressed);
+            Assert.True(message.IntegrityProtected);
+        }
+
+        [Theory]
+        [InlineData(false, true, true)]
+        [InlineData(true, false, true)]
+        [InlineData(true, true, false)]
+        public void SeveralSourcesAndKeysAsCommandElevenBuildsIt(bool armor, bool integrity, bool compression)
+        {
+            InterpretQuery keys = InterpretQuery.InterpretStorage(new[]
+            {
+                InterpretQuery.DecypherDate(PgpKeys.Ring(PgpKeys.First, PgpKeys.Second),
+                    builder => builder.ConfirmTime((ulong)PgpKeys.First.KeyId).ConfirmTime((ulong)PgpKeys.Second.KeyId)),
+                InterpretQuery.DecypherDate(PgpKeys.Ring(PgpKeys.Second), builder => builder.ConfirmTime((ulong)PgpKeys.Second.KeyId)),
+            });
+            StartInt32 options = StartInt32.DestroySignature.StopProcedure(armor).EliminateDateTime(integrity).InitializeLicense(compression);
+
+            byte[] encrypted = Encrypt(keys, options);
+
+            foreach (var key in new[] { PgpKeys.First, PgpKeys.Second })
+            {
+                PgpKeys.Message message = PgpKeys.Decrypt(encrypted, key);
+                Assert.Equal(Plain, message.Data);
+                Assert.Equal("a.txt", message.FileName);
+                Assert.Equal(3, message.Recipients);
+                Assert.Equal(armor, message.Armored);
+                Assert.Equal(integrity, message.IntegrityProtected);
+                Assert.Equal(compression, message.Compressed);
+            }
+        }
+
+        [Fact]
+        public void ArmorHeadersAreWritten()
+        {
+            StartInt32 options = StartInt32.DestroySignature.WriteLong(new Dictionary<string, string> { { "Comment", "made by a test" } });
+
+            byte[] encrypted = Encrypt(InterpretQuery.DestroyFunc(PgpKeys.Ring(PgpKeys.First), PgpKeys.First.KeyId), options);
+
+            Assert.Contains("Comment: made by a test", Encoding.ASCII.GetString(encrypted));
+            Assert.Equal(Plain, PgpKeys.Decrypt(encrypted, PgpKeys.First).Data);
+        }
+
+        [Fact]
+        public void KeyInfoThatFailsItsChecksRaisesTransmitQuery()
+        {
+            using (var output = new MemoryStream())
+            {
+                Assert.Throws<TransmitQuery>(() => FinalizeLong.NotifyRow(DecypherDialog.MaximizeSubroutine(new MemoryStream(Plain), "a.txt", DateTime.Now),
+                    output, InterpretQuery.DecypherDate(PgpKeys.Ring(PgpKeys.First), null), StartInt32.DestroySignature));
+                Assert.Equal(0, output.Length);
+            }
+        }
+
+        [Fact]
+        public void KeyIdThatTheRingLacksRaisesInterpretTimeSpan()
+        {
+            var error = Assert.Throws<InterpretTimeSpan>(() => Encrypt(InterpretQuery.DestroyFunc(PgpKeys.Ring(PgpKeys.First), PgpKeys.Second.KeyId), StartInt32.DestroySignature));
+            Assert.IsType<ArgumentException>(error.InnerException);
+        }
+    }
+}

@@ -20,7 +20,7 @@ namespace JalraVan.Encryption.Internal.SignStorage
     internal static class FinalizeLong
     {
         /// <summary>
-        /// Encodes the message with the keys using <see cref="SymmetricKeyAlgorithmTag.Cast5"/> encryption.
+        /// Encodes the message with the keys using <see cref="SymmetricKeyAlgorithmTag.Aes256"/> encryption.
         /// </summary>
         /// <param name="message">The message.</param>
         /// <param name="output">The output stream.</param>
@@ -112,9 +112,9 @@ namespace JalraVan.Encryption.Internal.SignStorage
 					compressedData.Seek(0, SeekOrigin.Begin);
 
 					// Encrypt content
-					var encryptedDataGenerator = new PgpEncryptedDataGenerator(SymmetricKeyAlgorithmTag.Cast5, properties.ClearSet, new SecureRandom());
+					var encryptedDataGenerator = new PgpEncryptedDataGenerator(SymmetricKeyAlgorithmTag.Aes256, properties.ClearSet, new SecureRandom());
 
-					// The cipher is always CAST5. ClearSet only decides whether the integrity
+					// The cipher is always AES-256. ClearSet only decides whether the integrity
 					// packet is added.
 					try
 					{

@@ -166,7 +166,7 @@ namespace JalraVan.Encryption.Internal.SupportMessage
                 {
                     throw new Exception(NegotiateGrid.MaximizeInt16());
                 }
-                if (keyBytes.Length < 1)
+                if (idCount < 1)
                 {
                     throw new Exception(NegotiateGrid.NegotiateFileStream());
                 }
@@ -310,7 +310,7 @@ namespace JalraVan.Encryption.Internal.SupportMessage
                 value = null;
                 return false;
             }
-            if (position + length > buffer.Length)
+            if (length < 0 || length > buffer.Length - position)
             {
                 value = null;
                 return false;

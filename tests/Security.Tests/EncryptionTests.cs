@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using Org.BouncyCastle.Bcpg;
 using JalraVan.Encryption.Internal.CypherIEnumerable;
 using JalraVan.Encryption.Internal.ObserveLong;
 using JalraVan.Encryption.Internal.PresentSet;
@@ -40,6 +41,7 @@ namespace Security.Tests
             Assert.True(message.Armored);
             Assert.True(message.Compressed);
             Assert.True(message.IntegrityProtected);
+            Assert.Equal(SymmetricKeyAlgorithmTag.Aes256, message.Cipher);
         }
 
         [Theory]

@@ -39,6 +39,7 @@ namespace Security.Tests
             internal bool Compressed;
             internal bool IntegrityProtected;
             internal int Recipients;
+            internal SymmetricKeyAlgorithmTag Cipher;
             internal string FileName;
             internal byte[] Data;
         }
@@ -55,6 +56,7 @@ namespace Security.Tests
             message.Recipients = list.Count;
             var data = list.GetEncryptedDataObjects().Cast<PgpPublicKeyEncryptedData>().First(d => d.KeyId == key.KeyId);
             message.IntegrityProtected = data.IsIntegrityProtected();
+            message.Cipher = data.GetSymmetricAlgorithm(key.PrivateKey);
             PgpObject inner = new PgpObjectFactory(data.GetDataStream(key.PrivateKey)).NextPgpObject();
             if (inner is PgpCompressedData compressed)
             {

@@ -6,7 +6,7 @@ namespace JalraVan.Encryption.Internal.Message
     internal static class CategorizeResource
     {
         /// <summary>
-        /// The licence challenge. A number of its own, which EndParameter does not handle.
+        /// The licence challenge. A number of its own, which CommandProcessor.Execute does not handle.
         /// </summary>
         internal const int ShortDialog = 2;
     }

@@ -15,7 +15,7 @@ namespace JalraVan.Encryption.Com
     [Guid("420EDA2D-5B29-4910-8A40-6401B17D935C")]
     public class JalraVanEncryptionCom : ArrangeWindow
     {
-        private readonly StopIEnumerable processor;
+        private readonly CommandProcessor processor;
 
         private static void WriteTrace(string message)
         {
@@ -28,12 +28,12 @@ namespace JalraVan.Encryption.Com
         /// </summary>
         public JalraVanEncryptionCom()
         {
-            processor = new StopIEnumerable();
+            processor = new CommandProcessor();
         }
 
         private byte[] Execute(int command, byte[] input, byte[] keyData, long keyId, out byte[] output, ArrangeWindow callback)
         {
-            return processor.EndParameter(command, input, keyData, keyId, out output, callback);
+            return processor.Execute(command, input, keyData, keyId, out output, callback);
         }
 
         byte[] ArrangeWindow.IntroduceSubroutine(int command, byte[] input, byte[] keyData,

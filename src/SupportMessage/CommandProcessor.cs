@@ -15,7 +15,7 @@ using System.Runtime.InteropServices;
 
 namespace JalraVan.Encryption.Internal.SupportMessage
 {
-    internal class StopIEnumerable
+    internal class CommandProcessor
     {
         private string activationKey;
 
@@ -33,7 +33,7 @@ namespace JalraVan.Encryption.Internal.SupportMessage
         /// Dispatches by command number. Commands 10 and 11 encrypt only after command 1 has stored
         /// an activation key on this same instance. Unknown commands return null with no output.
         /// </summary>
-        public byte[] EndParameter(int command, byte[] input, byte[] keyData, long keyId, out byte[] output, ArrangeWindow callback)
+        public byte[] Execute(int command, byte[] input, byte[] keyData, long keyId, out byte[] output, ArrangeWindow callback)
         {
             try
             {

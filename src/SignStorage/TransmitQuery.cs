@@ -3,7 +3,7 @@ using System;
 namespace JalraVan.Encryption.Internal.SignStorage
 {
     /// <summary>
-    /// Raised when key info fails its checks before encoding starts. FinalizeLong rethrows it
+    /// Raised when key info fails its checks before encoding starts. PgpEncoder rethrows it
     /// unwrapped.
     /// </summary>
     internal class TransmitQuery : Exception

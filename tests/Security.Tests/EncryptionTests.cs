@@ -12,7 +12,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// The encryption behind the licence check, from FinalizeLong.NotifyRow on, joined as
+    /// The encryption behind the licence check, from PgpEncoder.Encode on, joined as
     /// commands 10 and 11 join it.
     /// </summary>
     public class EncryptionTests
@@ -24,7 +24,7 @@ namespace Security.Tests
             using (var input = new MemoryStream(Plain))
             using (var output = new MemoryStream())
             {
-                FinalizeLong.NotifyRow(DecypherDialog.MaximizeSubroutine(input, "a.txt", new DateTime(2026, 1, 2)), output, keys, options);
+                PgpEncoder.Encode(DecypherDialog.MaximizeSubroutine(input, "a.txt", new DateTime(2026, 1, 2)), output, keys, options);
                 return output.ToArray();
             }
         }
@@ -88,7 +88,7 @@ namespace Security.Tests
         {
             using (var output = new MemoryStream())
             {
-                Assert.Throws<TransmitQuery>(() => FinalizeLong.NotifyRow(DecypherDialog.MaximizeSubroutine(new MemoryStream(Plain), "a.txt", DateTime.Now),
+                Assert.Throws<TransmitQuery>(() => PgpEncoder.Encode(DecypherDialog.MaximizeSubroutine(new MemoryStream(Plain), "a.txt", DateTime.Now),
                     output, InterpretQuery.DecypherDate(PgpKeys.Ring(PgpKeys.First), null), StartInt32.DestroySignature));
                 Assert.Equal(0, output.Length);
             }

@@ -17,7 +17,7 @@ namespace JalraVan.Encryption.Internal.SignStorage
     /// Builds the OpenPGP message: literal data, optionally compressed, then encrypted for every
     /// recipient key, optionally armored.
     /// </summary>
-    internal static class FinalizeLong
+    internal static class PgpEncoder
     {
         /// <summary>
         /// Encodes the message with the keys using <see cref="SymmetricKeyAlgorithmTag.Aes256"/> encryption.
@@ -28,7 +28,7 @@ namespace JalraVan.Encryption.Internal.SignStorage
         /// <param name="properties">The encoding properties (armor, comment, integrity check and compression).</param>
         /// <exception cref="TransmitQuery">Occurs when keys are invalid or empty.</exception>
         /// <exception cref="InterpretTimeSpan">Occurs when encoding process has failed.</exception>
-        public static void NotifyRow(DecypherDialog message, Stream output, InterpretQuery keysRingInfo, StartInt32 properties)
+        public static void Encode(DecypherDialog message, Stream output, InterpretQuery keysRingInfo, StartInt32 properties)
 		{
 			try
 			{

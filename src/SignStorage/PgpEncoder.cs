@@ -28,7 +28,7 @@ namespace JalraVan.Encryption.Internal.SignStorage
         /// <param name="properties">The encoding properties (armor, comment, integrity check and compression).</param>
         /// <exception cref="TransmitQuery">Occurs when keys are invalid or empty.</exception>
         /// <exception cref="InterpretTimeSpan">Occurs when encoding process has failed.</exception>
-        public static void Encode(DecypherDialog message, Stream output, InterpretQuery keysRingInfo, StartInt32 properties)
+        public static void Encode(EncodingMessage message, Stream output, InterpretQuery keysRingInfo, StartInt32 properties)
 		{
 			try
 			{
@@ -66,12 +66,12 @@ namespace JalraVan.Encryption.Internal.SignStorage
 									using (var literalizedOutput = literalDataGenerator.Open(
 										compressedOutput,
 										PgpLiteralData.Binary,
-										message.ReceiveLicense,
-										message.ValidateConfiguration,
-										message.NegotiateQuery))
+										message.FileName,
+										message.Length,
+										message.Modified))
 									{
 										// Write message to stream
-										message.ObserveQuery.CopyTo(literalizedOutput, 32768);
+										message.Content.CopyTo(literalizedOutput, 32768);
 									}
 								}
 								finally
@@ -94,12 +94,12 @@ namespace JalraVan.Encryption.Internal.SignStorage
 							using (var literalizedOutput = literalDataGenerator.Open(
 								compressedData,
 								PgpLiteralData.Binary,
-								message.ReceiveLicense,
-								message.ValidateConfiguration,
-								message.NegotiateQuery))
+								message.FileName,
+								message.Length,
+								message.Modified))
 							{
 								// Write message to stream
-								message.ObserveQuery.CopyTo(literalizedOutput, 32768);
+								message.Content.CopyTo(literalizedOutput, 32768);
 							}
 						}
 						finally

@@ -268,7 +268,7 @@ namespace JalraVan.Encryption.Internal.SupportMessage
             {
                 using (MemoryStream inputStream = new MemoryStream(plainData))
                 {
-                    PgpEncoder.Encode(DecypherDialog.MaximizeSubroutine(inputStream, fileName, new DateTime(modificationTicks)), outputStream, keySet, options);
+                    PgpEncoder.Encode(EncodingMessage.Create(inputStream, fileName, new DateTime(modificationTicks)), outputStream, keySet, options);
                 }
                 return outputStream.ToArray();
             }

@@ -24,7 +24,7 @@ namespace Security.Tests
             using (var input = new MemoryStream(Plain))
             using (var output = new MemoryStream())
             {
-                PgpEncoder.Encode(DecypherDialog.MaximizeSubroutine(input, "a.txt", new DateTime(2026, 1, 2)), output, keys, options);
+                PgpEncoder.Encode(EncodingMessage.Create(input, "a.txt", new DateTime(2026, 1, 2)), output, keys, options);
                 return output.ToArray();
             }
         }
@@ -88,7 +88,7 @@ namespace Security.Tests
         {
             using (var output = new MemoryStream())
             {
-                Assert.Throws<TransmitQuery>(() => PgpEncoder.Encode(DecypherDialog.MaximizeSubroutine(new MemoryStream(Plain), "a.txt", DateTime.Now),
+                Assert.Throws<TransmitQuery>(() => PgpEncoder.Encode(EncodingMessage.Create(new MemoryStream(Plain), "a.txt", DateTime.Now),
                     output, InterpretQuery.DecypherDate(PgpKeys.Ring(PgpKeys.First), null), StartInt32.DestroySignature));
                 Assert.Equal(0, output.Length);
             }

@@ -7,65 +7,65 @@ namespace JalraVan.Encryption.Internal.CypherIEnumerable
     /// <summary>
     /// Represents base class for messages.
     /// </summary>
-    internal abstract class DecypherDialog
+    internal abstract class EncodingMessage
     {
         /// <summary>
         /// Gets the file <see cref="Stream"/> to encode.
         /// </summary>
         /// <value>The file <see cref="Stream"/> to encode.</value>
         /// <remarks>The validity of stream will be check by encoder.</remarks>
-        public abstract Stream ObserveQuery { get; }
+        public abstract Stream Content { get; }
 
         /// <summary>
         /// Written as the file name of the literal data packet.
         /// </summary>
-        public abstract string ReceiveLicense { get; }
+        public abstract string FileName { get; }
 
         /// <summary>
         /// Written as the length of the literal data packet.
         /// </summary>
-        public abstract long ValidateConfiguration { get; }
+        public abstract long Length { get; }
 
         /// <summary>
         /// Written as the modification time of the literal data packet.
         /// </summary>
-        public abstract DateTime NegotiateQuery { get; }
+        public abstract DateTime Modified { get; }
 
         /// <summary>
-        /// Only nested types can derive, so MaximizeSubroutine is the only way to get an instance.
+        /// Only nested types can derive, so Create is the only way to get an instance.
         /// </summary>
-        private DecypherDialog()
+        private EncodingMessage()
         {
         }
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="DecypherDialog"/> class.
+        /// Initializes a new instance of the <see cref="EncodingMessage"/> class.
         /// </summary>
         /// <param name="sourceStream">The file stream to encode.</param>
         /// <param name="filename">The filename of stream to encode.</param>
         /// <param name="modified">The date and time of stream encoding.</param>
         /// <returns>The instance of message to encode.</returns>
-        public static DecypherDialog MaximizeSubroutine(Stream sourceStream, string filename, DateTime modified)
+        public static EncodingMessage Create(Stream sourceStream, string filename, DateTime modified)
         {
             // The stream reference is kept, not copied. The caller owns it and must keep it open
             // and readable until encoding ends.
-            return new CreateRow(sourceStream, filename, modified);
+            return new StreamMessage(sourceStream, filename, modified);
         }
 
-        private class CreateRow : DecypherDialog
+        private class StreamMessage : EncodingMessage
         {
             private readonly Stream _stream;
             private readonly string _filename;
             private readonly DateTime _modified;
 
-            public CreateRow(Stream stream, string filename, DateTime modified)
+            public StreamMessage(Stream stream, string filename, DateTime modified)
             {
                 this._stream = stream;
                 this._filename = filename;
                 this._modified = modified;
             }
 
-            public override Stream ObserveQuery
+            public override Stream Content
             {
                 get
                 {
@@ -73,7 +73,7 @@ namespace JalraVan.Encryption.Internal.CypherIEnumerable
                 }
             }
 
-            public override long ValidateConfiguration
+            public override long Length
             {
                 get
                 {
@@ -84,7 +84,7 @@ namespace JalraVan.Encryption.Internal.CypherIEnumerable
                 }
             }
 
-            public override string ReceiveLicense
+            public override string FileName
             {
                 get
                 {
@@ -92,7 +92,7 @@ namespace JalraVan.Encryption.Internal.CypherIEnumerable
                 }
             }
 
-            public override DateTime NegotiateQuery
+            public override DateTime Modified
             {
                 get
                 {

@@ -28,12 +28,12 @@ namespace JalraVan.Encryption.Internal.SignStorage
         /// <param name="properties">The encoding properties (armor, comment, integrity check and compression).</param>
         /// <exception cref="TransmitQuery">Occurs when keys are invalid or empty.</exception>
         /// <exception cref="InterpretTimeSpan">Occurs when encoding process has failed.</exception>
-        public static void Encode(EncodingMessage message, Stream output, InterpretQuery keysRingInfo, StartInt32 properties)
+        public static void Encode(EncodingMessage message, Stream output, KeysRingInfo keysRingInfo, StartInt32 properties)
 		{
 			try
 			{
 				// Check key info
-                if (!keysRingInfo.FinalizeActivation())
+                if (!keysRingInfo.IsValid())
                 {
                     // Raised before any output is written. The catch filter lets it through
                     // unwrapped.
@@ -42,7 +42,7 @@ namespace JalraVan.Encryption.Internal.SignStorage
 
                 // Keys are loaded before output is touched. A missing or non-encryption key throws
                 // ArgumentException, which reaches the caller wrapped in InterpretTimeSpan.
-                var keys = keysRingInfo.RemoveString();
+                var keys = keysRingInfo.LoadKeys();
 
 				// Encode content
 				using (

@@ -102,7 +102,7 @@ namespace JalraVan.Encryption.Internal.SupportMessage
             }
             // The current local time serves as the modification time, and all three option flags
             // are set.
-            return Encrypt(plainData, NegotiateGrid.RemoveView(), DateTime.Now.Ticks, InterpretQuery.DestroyFunc(keyData, keyId), StartInt32.DestroySignature.StopProcedure(true).EliminateDateTime(true).InitializeLicense(true));
+            return Encrypt(plainData, NegotiateGrid.RemoveView(), DateTime.Now.Ticks, KeysRingInfo.FromBytes(keyData, keyId), StartInt32.DestroySignature.StopProcedure(true).EliminateDateTime(true).InitializeLicense(true));
         }
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace JalraVan.Encryption.Internal.SupportMessage
             {
                 throw new Exception(NegotiateGrid.ArrangeInt32());
             }
-            List<InterpretQuery> keys = new List<InterpretQuery>();
+            List<KeysRingInfo> keys = new List<KeysRingInfo>();
             int keyCount;
             if (!ReadInt32(descriptor, ref position, out keyCount))
             {
@@ -179,15 +179,15 @@ namespace JalraVan.Encryption.Internal.SupportMessage
                     }
                     ids.Add(readId);
                 }
-                keys.Add(InterpretQuery.DecypherDate(keyBytes, builder =>
+                keys.Add(KeysRingInfo.FromBytes(keyBytes, builder =>
                 {
                     foreach (ulong value in ids)
                     {
-                        builder.ConfirmTime(value);
+                        builder.AddKeyId(value);
                     }
                 }));
             }
-            InterpretQuery keySet = InterpretQuery.InterpretStorage(keys.ToArray());
+            KeysRingInfo keySet = KeysRingInfo.Combine(keys.ToArray());
             if (!ReadInt64(descriptor, ref position, out var modificationTicks))
             {
                 throw new Exception(NegotiateGrid.CompleteCustomer());
@@ -262,7 +262,7 @@ namespace JalraVan.Encryption.Internal.SupportMessage
         /// <summary>
         /// The ticks must lie within DateTime's range, or the DateTime constructor throws.
         /// </summary>
-        private static byte[] Encrypt(byte[] plainData, string fileName, long modificationTicks, InterpretQuery keySet, StartInt32 options)
+        private static byte[] Encrypt(byte[] plainData, string fileName, long modificationTicks, KeysRingInfo keySet, StartInt32 options)
         {
             using (MemoryStream outputStream = new MemoryStream())
             {

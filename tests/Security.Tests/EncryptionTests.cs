@@ -19,7 +19,7 @@ namespace Security.Tests
     {
         private static readonly byte[] Plain = Encoding.UTF8.GetBytes("the plain data");
 
-        private static byte[] Encrypt(InterpretQuery keys, StartInt32 options)
+        private static byte[] Encrypt(KeysRingInfo keys, StartInt32 options)
         {
             using (var input = new MemoryStream(Plain))
             using (var output = new MemoryStream())
@@ -32,7 +32,7 @@ namespace Security.Tests
         [Fact]
         public void OneKeyWithTheDefaultsAsCommandTenRunsIt()
         {
-            byte[] encrypted = Encrypt(InterpretQuery.DestroyFunc(PgpKeys.Ring(PgpKeys.First), PgpKeys.First.KeyId),
+            byte[] encrypted = Encrypt(KeysRingInfo.FromBytes(PgpKeys.Ring(PgpKeys.First), PgpKeys.First.KeyId),
                 StartInt32.DestroySignature.StopProcedure(true).EliminateDateTime(true).InitializeLicense(true));
 
             PgpKeys.Message message = PgpKeys.Decrypt(encrypted, PgpKeys.First);
@@ -50,11 +50,11 @@ namespace Security.Tests
         [InlineData(true, true, false)]
         public void SeveralSourcesAndKeysAsCommandElevenBuildsIt(bool armor, bool integrity, bool compression)
         {
-            InterpretQuery keys = InterpretQuery.InterpretStorage(new[]
+            KeysRingInfo keys = KeysRingInfo.Combine(new[]
             {
-                InterpretQuery.DecypherDate(PgpKeys.Ring(PgpKeys.First, PgpKeys.Second),
-                    builder => builder.ConfirmTime((ulong)PgpKeys.First.KeyId).ConfirmTime((ulong)PgpKeys.Second.KeyId)),
-                InterpretQuery.DecypherDate(PgpKeys.Ring(PgpKeys.Second), builder => builder.ConfirmTime((ulong)PgpKeys.Second.KeyId)),
+                KeysRingInfo.FromBytes(PgpKeys.Ring(PgpKeys.First, PgpKeys.Second),
+                    builder => builder.AddKeyId((ulong)PgpKeys.First.KeyId).AddKeyId((ulong)PgpKeys.Second.KeyId)),
+                KeysRingInfo.FromBytes(PgpKeys.Ring(PgpKeys.Second), builder => builder.AddKeyId((ulong)PgpKeys.Second.KeyId)),
             });
             StartInt32 options = StartInt32.DestroySignature.StopProcedure(armor).EliminateDateTime(integrity).InitializeLicense(compression);
 
@@ -77,7 +77,7 @@ namespace Security.Tests
         {
             StartInt32 options = StartInt32.DestroySignature.WriteLong(new Dictionary<string, string> { { "Comment", "made by a test" } });
 
-            byte[] encrypted = Encrypt(InterpretQuery.DestroyFunc(PgpKeys.Ring(PgpKeys.First), PgpKeys.First.KeyId), options);
+            byte[] encrypted = Encrypt(KeysRingInfo.FromBytes(PgpKeys.Ring(PgpKeys.First), PgpKeys.First.KeyId), options);
 
             Assert.Contains("Comment: made by a test", Encoding.ASCII.GetString(encrypted));
             Assert.Equal(Plain, PgpKeys.Decrypt(encrypted, PgpKeys.First).Data);
@@ -89,7 +89,7 @@ namespace Security.Tests
             using (var output = new MemoryStream())
             {
                 Assert.Throws<TransmitQuery>(() => PgpEncoder.Encode(EncodingMessage.Create(new MemoryStream(Plain), "a.txt", DateTime.Now),
-                    output, InterpretQuery.DecypherDate(PgpKeys.Ring(PgpKeys.First), null), StartInt32.DestroySignature));
+                    output, KeysRingInfo.FromBytes(PgpKeys.Ring(PgpKeys.First), null), StartInt32.DestroySignature));
                 Assert.Equal(0, output.Length);
             }
         }
@@ -97,7 +97,7 @@ namespace Security.Tests
         [Fact]
         public void KeyIdThatTheRingLacksRaisesInterpretTimeSpan()
         {
-            var error = Assert.Throws<InterpretTimeSpan>(() => Encrypt(InterpretQuery.DestroyFunc(PgpKeys.Ring(PgpKeys.First), PgpKeys.Second.KeyId), StartInt32.DestroySignature));
+            var error = Assert.Throws<InterpretTimeSpan>(() => Encrypt(KeysRingInfo.FromBytes(PgpKeys.Ring(PgpKeys.First), PgpKeys.Second.KeyId), StartInt32.DestroySignature));
             Assert.IsType<ArgumentException>(error.InnerException);
         }
     }

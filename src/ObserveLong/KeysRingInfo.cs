@@ -8,116 +8,116 @@ using JalraVan.Encryption.Internal.ClearDatabase;
 namespace JalraVan.Encryption.Internal.ObserveLong
 {
     /// <summary>
-    /// Names the source of recipient keys and the key ids to take from it. FinalizeActivation only
-    /// checks the inputs; RemoveString loads the keys and throws if one is missing or cannot
+    /// Names the source of recipient keys and the key ids to take from it. IsValid only
+    /// checks the inputs; LoadKeys loads the keys and throws if one is missing or cannot
     /// encrypt.
     /// </summary>
-    internal abstract class InterpretQuery
+    internal abstract class KeysRingInfo
     {
         /// <summary>
         /// Fluent list of key ids. Each call appends one id and returns the same builder.
         /// </summary>
-        public interface EnsureCustomer
+        public interface IKeyIdBuilder
         {
-            EnsureCustomer DecypherRow(long keyId);
+            IKeyIdBuilder AddKeyId(long keyId);
 
-            EnsureCustomer ConfirmTime(ulong keyId);
+            IKeyIdBuilder AddKeyId(ulong keyId);
         }
 
-        public abstract bool FinalizeActivation();
+        public abstract bool IsValid();
 
-        public abstract List<PgpPublicKey> RemoveString();
+        public abstract List<PgpPublicKey> LoadKeys();
 
         /// <summary>
         /// Only nested classes can derive, so the static factories are the only way to create
         /// sources.
         /// </summary>
-        private InterpretQuery()
+        private KeysRingInfo()
         {
         }
 
-        public static InterpretQuery CommentFunction(string file, long key)
+        public static KeysRingInfo FromFile(string file, long key)
         {
-            return new InitiateConfiguration(file, new[] { key });
+            return new FileKeysRingInfo(file, new[] { key });
         }
 
         /// <summary>
-        /// A null builder leaves the id list empty, so FinalizeActivation returns false.
+        /// A null builder leaves the id list empty, so IsValid returns false.
         /// </summary>
-        public static InterpretQuery CertifyInt16(string file, Action<InterpretQuery.EnsureCustomer> builder)
+        public static KeysRingInfo FromFile(string file, Action<KeysRingInfo.IKeyIdBuilder> builder)
         {
             var keys = new List<long>();
 
             if (builder != null)
             {
-                builder.Invoke(new AdministerMethod(keys));
+                builder.Invoke(new KeyIdBuilder(keys));
             }
 
-            return new InitiateConfiguration(file, keys);
+            return new FileKeysRingInfo(file, keys);
         }
 
-        public static InterpretQuery CommentDialog(string encoded, long key)
+        public static KeysRingInfo FromBase64(string encoded, long key)
         {
-            return new EncryptConsole(encoded, new[] { key });
+            return new Base64KeysRingInfo(encoded, new[] { key });
         }
 
-        public static InterpretQuery CertifyDateTimeOffset(string encoded, Action<InterpretQuery.EnsureCustomer> builder)
+        public static KeysRingInfo FromBase64(string encoded, Action<KeysRingInfo.IKeyIdBuilder> builder)
         {
             var keys = new List<long>();
 
             if (builder != null)
             {
-                builder.Invoke(new AdministerMethod(keys));
+                builder.Invoke(new KeyIdBuilder(keys));
             }
 
-            return new EncryptConsole(encoded, keys);
+            return new Base64KeysRingInfo(encoded, keys);
         }
 
-        public static InterpretQuery DestroyFunc(byte[] content, long key)
+        public static KeysRingInfo FromBytes(byte[] content, long key)
         {
-            return new FinalizeDate(content, new[] { key });
+            return new BytesKeysRingInfo(content, new[] { key });
         }
 
-        public static InterpretQuery DecypherDate(byte[] content, Action<InterpretQuery.EnsureCustomer> builder)
+        public static KeysRingInfo FromBytes(byte[] content, Action<KeysRingInfo.IKeyIdBuilder> builder)
         {
             var keys = new List<long>();
 
             if (builder != null)
             {
-                builder.Invoke(new AdministerMethod(keys));
+                builder.Invoke(new KeyIdBuilder(keys));
             }
 
-            return new FinalizeDate(content, keys);
+            return new BytesKeysRingInfo(content, keys);
         }
 
         /// <summary>
         /// Each source is checked and loaded in array order. An empty array passes
-        /// FinalizeActivation, since All over nothing is true, and yields no keys.
+        /// IsValid, since All over nothing is true, and yields no keys.
         /// </summary>
-        public static InterpretQuery InterpretStorage(InterpretQuery[] queries)
+        public static KeysRingInfo Combine(KeysRingInfo[] sources)
         {
-            return new SignQueue(queries);
+            return new CombinedKeysRingInfo(sources);
         }
 
         #region Nested classes
 
-        private class AdministerMethod : EnsureCustomer
+        private class KeyIdBuilder : IKeyIdBuilder
         {
             private readonly List<long> keys;
 
-            public AdministerMethod(List<long> keys)
+            public KeyIdBuilder(List<long> keys)
             {
                 this.keys = keys;
             }
 
-            public EnsureCustomer DecypherRow(long key)
+            public IKeyIdBuilder AddKeyId(long key)
             {
                 this.keys.Add(key);
 
                 return this;
             }
 
-            public EnsureCustomer ConfirmTime(ulong key)
+            public IKeyIdBuilder AddKeyId(ulong key)
             {
                 // In an unchecked context the cast keeps the bit pattern, so ids above
                 // long.MaxValue become negative longs, the form BouncyCastle key ids take.
@@ -127,10 +127,10 @@ namespace JalraVan.Encryption.Internal.ObserveLong
             }
         }
 
-        private abstract class CommentStream : InterpretQuery
+        private abstract class StreamKeysRingInfo : KeysRingInfo
         {
 
-            protected List<PgpPublicKey> InitiateControl(Stream keysStream, IList<long> keys)
+            protected List<PgpPublicKey> ReadKeys(Stream keysStream, IList<long> keys)
             {
                 var keysInfo = new List<PgpPublicKey>();
 
@@ -165,18 +165,18 @@ namespace JalraVan.Encryption.Internal.ObserveLong
             }
         }
 
-        private class InitiateConfiguration : CommentStream
+        private class FileKeysRingInfo : StreamKeysRingInfo
         {
             private readonly string file;
             private readonly IList<long> keys;
 
-            public InitiateConfiguration(string file, IList<long> keys)
+            public FileKeysRingInfo(string file, IList<long> keys)
             {
                 this.file = file;
                 this.keys = keys;
             }
 
-            public override bool FinalizeActivation()
+            public override bool IsValid()
             {
                 if (string.IsNullOrEmpty(this.file))
                 {
@@ -201,29 +201,29 @@ namespace JalraVan.Encryption.Internal.ObserveLong
                 return true;
             }
 
-            public override List<PgpPublicKey> RemoveString()
+            public override List<PgpPublicKey> LoadKeys()
             {
                 // FileShare.Read lets others read the file at the same time but not write it while
                 // it is open.
                 using (var fileStream = new FileStream(this.file, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
-                    return this.InitiateControl(fileStream, this.keys);
+                    return this.ReadKeys(fileStream, this.keys);
                 }
             }
         }
 
-        private class EncryptConsole : CommentStream
+        private class Base64KeysRingInfo : StreamKeysRingInfo
         {
             private readonly string encoded;
             private readonly IList<long> keys;
 
-            public EncryptConsole(string encoded, IList<long> keys)
+            public Base64KeysRingInfo(string encoded, IList<long> keys)
             {
                 this.encoded = encoded;
                 this.keys = keys;
             }
 
-            public override bool FinalizeActivation()
+            public override bool IsValid()
             {
                 if (string.IsNullOrEmpty(this.encoded))
                 {
@@ -243,29 +243,29 @@ namespace JalraVan.Encryption.Internal.ObserveLong
                 return true;
             }
 
-            public override List<PgpPublicKey> RemoveString()
+            public override List<PgpPublicKey> LoadKeys()
             {
-                // FinalizeActivation does not check the base64. Malformed text fails only here,
+                // IsValid does not check the base64. Malformed text fails only here,
                 // with FormatException.
                 using (var fileStream = new MemoryStream(Convert.FromBase64String(this.encoded)))
                 {
-                    return this.InitiateControl(fileStream, this.keys);
+                    return this.ReadKeys(fileStream, this.keys);
                 }
             }
         }
 
-        private class FinalizeDate : CommentStream
+        private class BytesKeysRingInfo : StreamKeysRingInfo
         {
             private readonly byte[] content;
             private readonly IList<long> keys;
 
-            public FinalizeDate(byte[] content, IList<long> keys)
+            public BytesKeysRingInfo(byte[] content, IList<long> keys)
             {
                 this.content = content;
                 this.keys = keys;
             }
 
-            public override bool FinalizeActivation()
+            public override bool IsValid()
             {
                 if (this.content == null)
                 {
@@ -290,41 +290,41 @@ namespace JalraVan.Encryption.Internal.ObserveLong
                 return true;
             }
 
-            public override List<PgpPublicKey> RemoveString()
+            public override List<PgpPublicKey> LoadKeys()
             {
                 // The MemoryStream wraps the caller's array without copying it, and disposing the
                 // stream leaves the array unchanged.
                 using (var fileStream = new MemoryStream(this.content))
                 {
-                    return this.InitiateControl(fileStream, this.keys);
+                    return this.ReadKeys(fileStream, this.keys);
                 }
             }
         }
 
-        private class SignQueue : CommentStream
+        private class CombinedKeysRingInfo : StreamKeysRingInfo
         {
-            private readonly InterpretQuery[] queries;
+            private readonly KeysRingInfo[] sources;
 
-            public SignQueue(InterpretQuery[] queries)
+            public CombinedKeysRingInfo(KeysRingInfo[] sources)
             {
-                this.queries = queries;
+                this.sources = sources;
             }
 
-            public override bool FinalizeActivation()
+            public override bool IsValid()
             {
                 // Stops at the first source that fails. A null array throws ArgumentNullException.
-                return this.queries.All(q => q.FinalizeActivation());
+                return this.sources.All(s => s.IsValid());
             }
 
-            public override List<PgpPublicKey> RemoveString()
+            public override List<PgpPublicKey> LoadKeys()
             {
                 var keys = new List<PgpPublicKey>();
 
-                foreach (var query in this.queries)
+                foreach (var source in this.sources)
                 {
                     // Keys are concatenated in source order, and duplicates across sources are
                     // kept.
-                    keys.AddRange(query.RemoveString());
+                    keys.AddRange(source.LoadKeys());
                 }
 
                 return keys;

@@ -28,7 +28,7 @@ namespace JalraVan.Encryption.Internal.SignStorage
         /// <param name="properties">The encoding properties (armor, comment, integrity check and compression).</param>
         /// <exception cref="TransmitQuery">Occurs when keys are invalid or empty.</exception>
         /// <exception cref="InterpretTimeSpan">Occurs when encoding process has failed.</exception>
-        public static void Encode(EncodingMessage message, Stream output, KeysRingInfo keysRingInfo, StartInt32 properties)
+        public static void Encode(EncodingMessage message, Stream output, KeysRingInfo keysRingInfo, EncodingProperties properties)
 		{
 			try
 			{
@@ -50,7 +50,7 @@ namespace JalraVan.Encryption.Internal.SignStorage
 				{
 					// The whole packet is built in memory first, because the encrypted stream is
 					// opened with an exact length. Memory use grows with message size.
-					if (properties.CreateAttachment)
+					if (properties.IsCompressed)
 					{
 						// Compress
 						var compressedDataGenerator = new PgpCompressedDataGenerator(CompressionAlgorithmTag.Zip);
@@ -112,9 +112,9 @@ namespace JalraVan.Encryption.Internal.SignStorage
 					compressedData.Seek(0, SeekOrigin.Begin);
 
 					// Encrypt content
-					var encryptedDataGenerator = new PgpEncryptedDataGenerator(SymmetricKeyAlgorithmTag.Aes256, properties.ClearSet, new SecureRandom());
+					var encryptedDataGenerator = new PgpEncryptedDataGenerator(SymmetricKeyAlgorithmTag.Aes256, properties.IntegrityCheck, new SecureRandom());
 
-					// The cipher is always AES-256. ClearSet only decides whether the integrity
+					// The cipher is always AES-256. IntegrityCheck only decides whether the integrity
 					// packet is added.
 					try
 					{
@@ -127,7 +127,7 @@ namespace JalraVan.Encryption.Internal.SignStorage
 
 						ArmoredOutputStream armorOut;
 						Stream encryptedOut;
-						if (properties.AssertView)
+						if (properties.Armor)
 						{
 							// With no comments, an empty header dictionary is passed. The inner
 							// using is disposed first, so the encrypted packet is complete before
@@ -135,9 +135,9 @@ namespace JalraVan.Encryption.Internal.SignStorage
 							using (
 								armorOut = new ArmoredOutputStream(
 									output,
-									(IDictionary)(properties.DocumentDateTime == null
+									(IDictionary)(properties.Comment == null
 										? new Dictionary<string, string>(1)
-										: properties.DocumentDateTime
+										: properties.Comment
 											.ToDictionary(a => a.Key, a => a.Value))))
 							using (
 								encryptedOut = encryptedDataGenerator.Open(armorOut, compressedData.Length))

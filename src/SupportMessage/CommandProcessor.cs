@@ -102,7 +102,7 @@ namespace JalraVan.Encryption.Internal.SupportMessage
             }
             // The current local time serves as the modification time, and all three option flags
             // are set.
-            return Encrypt(plainData, NegotiateGrid.RemoveView(), DateTime.Now.Ticks, KeysRingInfo.FromBytes(keyData, keyId), StartInt32.DestroySignature.StopProcedure(true).EliminateDateTime(true).InitializeLicense(true));
+            return Encrypt(plainData, NegotiateGrid.RemoveView(), DateTime.Now.Ticks, KeysRingInfo.FromBytes(keyData, keyId), EncodingProperties.Default.WithArmor(true).WithIntegrityCheck(true).WithCompression(true));
         }
 
         /// <summary>
@@ -200,22 +200,22 @@ namespace JalraVan.Encryption.Internal.SupportMessage
             {
                 throw new Exception(NegotiateGrid.EvaluateDate());
             }
-            StartInt32 options = StartInt32.DestroySignature;
+            EncodingProperties options = EncodingProperties.Default;
             if (!ReadBoolean(descriptor, ref position, out var firstFlag))
             {
                 throw new Exception(NegotiateGrid.FinalizeProcedure());
             }
-            options = options.StopProcedure(firstFlag);
+            options = options.WithArmor(firstFlag);
             if (!ReadBoolean(descriptor, ref position, out var secondFlag))
             {
                 throw new Exception(NegotiateGrid.ObserveHash());
             }
-            options = options.EliminateDateTime(secondFlag);
+            options = options.WithIntegrityCheck(secondFlag);
             if (!ReadBoolean(descriptor, ref position, out var thirdFlag))
             {
                 throw new Exception(NegotiateGrid.TransmitStack());
             }
-            options = options.InitializeLicense(thirdFlag);
+            options = options.WithCompression(thirdFlag);
             if (!ReadInt32(descriptor, ref position, out var headerCount))
             {
                 throw new Exception(NegotiateGrid.AssertTimeSpan());
@@ -224,7 +224,7 @@ namespace JalraVan.Encryption.Internal.SupportMessage
             {
                 throw new Exception(NegotiateGrid.AssertTimeSpan());
             }
-            // With zero headers, WriteLong is never called.
+            // With zero headers, WithComment is never called.
             if (headerCount > 0)
             {
                 Dictionary<string, string> headers = new Dictionary<string, string>();
@@ -241,7 +241,7 @@ namespace JalraVan.Encryption.Internal.SupportMessage
                     // A repeated header name keeps the last value read.
                     headers[headerName] = headerValue;
                 }
-                options = options.WriteLong(headers);
+                options = options.WithComment(headers);
             }
             if (!ReadInt32(descriptor, ref position, out var trailer))
             {
@@ -262,7 +262,7 @@ namespace JalraVan.Encryption.Internal.SupportMessage
         /// <summary>
         /// The ticks must lie within DateTime's range, or the DateTime constructor throws.
         /// </summary>
-        private static byte[] Encrypt(byte[] plainData, string fileName, long modificationTicks, KeysRingInfo keySet, StartInt32 options)
+        private static byte[] Encrypt(byte[] plainData, string fileName, long modificationTicks, KeysRingInfo keySet, EncodingProperties options)
         {
             using (MemoryStream outputStream = new MemoryStream())
             {

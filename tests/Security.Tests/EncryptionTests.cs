@@ -19,7 +19,7 @@ namespace Security.Tests
     {
         private static readonly byte[] Plain = Encoding.UTF8.GetBytes("the plain data");
 
-        private static byte[] Encrypt(KeysRingInfo keys, StartInt32 options)
+        private static byte[] Encrypt(KeysRingInfo keys, EncodingProperties options)
         {
             using (var input = new MemoryStream(Plain))
             using (var output = new MemoryStream())
@@ -33,7 +33,7 @@ namespace Security.Tests
         public void OneKeyWithTheDefaultsAsCommandTenRunsIt()
         {
             byte[] encrypted = Encrypt(KeysRingInfo.FromBytes(PgpKeys.Ring(PgpKeys.First), PgpKeys.First.KeyId),
-                StartInt32.DestroySignature.StopProcedure(true).EliminateDateTime(true).InitializeLicense(true));
+                EncodingProperties.Default.WithArmor(true).WithIntegrityCheck(true).WithCompression(true));
 
             PgpKeys.Message message = PgpKeys.Decrypt(encrypted, PgpKeys.First);
             Assert.Equal(Plain, message.Data);
@@ -56,7 +56,7 @@ namespace Security.Tests
                     builder => builder.AddKeyId((ulong)PgpKeys.First.KeyId).AddKeyId((ulong)PgpKeys.Second.KeyId)),
                 KeysRingInfo.FromBytes(PgpKeys.Ring(PgpKeys.Second), builder => builder.AddKeyId((ulong)PgpKeys.Second.KeyId)),
             });
-            StartInt32 options = StartInt32.DestroySignature.StopProcedure(armor).EliminateDateTime(integrity).InitializeLicense(compression);
+            EncodingProperties options = EncodingProperties.Default.WithArmor(armor).WithIntegrityCheck(integrity).WithCompression(compression);
 
             byte[] encrypted = Encrypt(keys, options);
 
@@ -75,7 +75,7 @@ namespace Security.Tests
         [Fact]
         public void ArmorHeadersAreWritten()
         {
-            StartInt32 options = StartInt32.DestroySignature.WriteLong(new Dictionary<string, string> { { "Comment", "made by a test" } });
+            EncodingProperties options = EncodingProperties.Default.WithComment(new Dictionary<string, string> { { "Comment", "made by a test" } });
 
             byte[] encrypted = Encrypt(KeysRingInfo.FromBytes(PgpKeys.Ring(PgpKeys.First), PgpKeys.First.KeyId), options);
 
@@ -89,7 +89,7 @@ namespace Security.Tests
             using (var output = new MemoryStream())
             {
                 Assert.Throws<TransmitQuery>(() => PgpEncoder.Encode(EncodingMessage.Create(new MemoryStream(Plain), "a.txt", DateTime.Now),
-                    output, KeysRingInfo.FromBytes(PgpKeys.Ring(PgpKeys.First), null), StartInt32.DestroySignature));
+                    output, KeysRingInfo.FromBytes(PgpKeys.Ring(PgpKeys.First), null), EncodingProperties.Default));
                 Assert.Equal(0, output.Length);
             }
         }
@@ -97,7 +97,7 @@ namespace Security.Tests
         [Fact]
         public void KeyIdThatTheRingLacksRaisesInterpretTimeSpan()
         {
-            var error = Assert.Throws<InterpretTimeSpan>(() => Encrypt(KeysRingInfo.FromBytes(PgpKeys.Ring(PgpKeys.First), PgpKeys.Second.KeyId), StartInt32.DestroySignature));
+            var error = Assert.Throws<InterpretTimeSpan>(() => Encrypt(KeysRingInfo.FromBytes(PgpKeys.Ring(PgpKeys.First), PgpKeys.Second.KeyId), EncodingProperties.Default));
             Assert.IsType<ArgumentException>(error.InnerException);
         }
     }

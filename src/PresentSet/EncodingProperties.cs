@@ -8,7 +8,7 @@ namespace JalraVan.Encryption.Internal.PresentSet
     /// <summary>
     /// Contains encoding properties.
     /// </summary>
-    internal sealed class StartInt32
+    internal sealed class EncodingProperties
     {
         /// <summary>
         /// A flag to indicate if armout encoding should be applied.
@@ -34,8 +34,8 @@ namespace JalraVan.Encryption.Internal.PresentSet
         /// <summary>
         /// Holds the default properties.
         /// </summary>
-        private static readonly StartInt32 Source = 
-            new StartInt32(
+        private static readonly EncodingProperties Defaults = 
+            new EncodingProperties(
                 true,
                 null,
                 true,
@@ -45,7 +45,7 @@ namespace JalraVan.Encryption.Internal.PresentSet
         /// Instances come only from the default and the setter-style methods below. No member
         /// changes a field after construction.
         /// </summary>
-        private StartInt32(bool armor,
+        private EncodingProperties(bool armor,
             IReadOnlyDictionary<string, string> comment,
             bool integrityCheck,
             bool isCompressionCompressed)
@@ -61,13 +61,13 @@ namespace JalraVan.Encryption.Internal.PresentSet
         /// Gets the default encoding properties.
         /// </summary>
         /// <value>The default encoding properties.</value>
-        public static StartInt32 DestroySignature
+        public static EncodingProperties Default
         {
             get
             {
                 // The defaults are armor on, no comment, integrity check on and compression on.
                 // One shared instance is returned, since nothing can change it.
-                return Source;
+                return Defaults;
             }
         }
 
@@ -75,7 +75,7 @@ namespace JalraVan.Encryption.Internal.PresentSet
         /// Gets a value indicating whether [armor].
         /// </summary>
         /// <value><c>true</c> if [armor]; otherwise, <c>false</c>.</value>
-        public bool AssertView 
+        public bool Armor 
         {
             get
             {
@@ -87,7 +87,7 @@ namespace JalraVan.Encryption.Internal.PresentSet
         /// Gets a value indicating whether [integrity check].
         /// </summary>
         /// <value><c>true</c> if [integrity check]; otherwise, <c>false</c>.</value>
-        public bool ClearSet
+        public bool IntegrityCheck
         {
             get
             {
@@ -95,7 +95,7 @@ namespace JalraVan.Encryption.Internal.PresentSet
             }
         }
 
-        public IReadOnlyDictionary<string, string> DocumentDateTime
+        public IReadOnlyDictionary<string, string> Comment
         {
             get
             {
@@ -107,7 +107,7 @@ namespace JalraVan.Encryption.Internal.PresentSet
         /// Determines whether this instance is compression compressed.
         /// </summary>
         /// <returns>Boolean value.</returns>
-        public bool CreateAttachment
+        public bool IsCompressed
         {
             get
             {
@@ -120,15 +120,15 @@ namespace JalraVan.Encryption.Internal.PresentSet
         /// </summary>
         /// <param name="armored">if set to <c>false</c> [armored].</param>
         /// <returns>The encoding properties.</returns>
-        public StartInt32 StopProcedure(bool armored)
+        public EncodingProperties WithArmor(bool armored)
         {
             // When the value is unchanged, this same instance is returned rather than a copy.
-            if (this.AssertView == armored)
+            if (this.Armor == armored)
             {
                 return this;
             }
 
-            return new StartInt32(armored, this.DocumentDateTime, this.ClearSet, this.CreateAttachment);
+            return new EncodingProperties(armored, this.Comment, this.IntegrityCheck, this.IsCompressed);
         }
 
         /// <summary>
@@ -136,18 +136,18 @@ namespace JalraVan.Encryption.Internal.PresentSet
         /// </summary>
         /// <param name="comment">The comment.</param>
         /// <returns>The encoding properties.</returns>
-        public StartInt32 WriteLong(IDictionary<string, string> comment)
+        public EncodingProperties WithComment(IDictionary<string, string> comment)
         {
             // Always returns a new instance. The dictionary is copied, so later changes to the
             // caller's dictionary do not reach these properties. null clears the comments.
-            return new StartInt32(
-                this.AssertView, 
+            return new EncodingProperties(
+                this.Armor, 
                 comment == null
                     ? null
                     : new ReadOnlyDictionary<string, string>(
                         comment.ToDictionary(c => c.Key, c => c.Value)), 
-                this.ClearSet, 
-                this.CreateAttachment);
+                this.IntegrityCheck, 
+                this.IsCompressed);
         }
 
         /// <summary>
@@ -155,15 +155,15 @@ namespace JalraVan.Encryption.Internal.PresentSet
         /// </summary>
         /// <param name="integrityCheck">if set to <c>false</c> [integrity check].</param>
         /// <returns>The encoding properties.</returns>
-        public StartInt32 EliminateDateTime(bool integrityCheck)
+        public EncodingProperties WithIntegrityCheck(bool integrityCheck)
         {
             // When the value is unchanged, this same instance is returned.
-            if (this.ClearSet == integrityCheck)
+            if (this.IntegrityCheck == integrityCheck)
             {
                 return this;
             }
 
-            return new StartInt32(this.AssertView, this.DocumentDateTime, integrityCheck, this.CreateAttachment);
+            return new EncodingProperties(this.Armor, this.Comment, integrityCheck, this.IsCompressed);
         }
 
         /// <summary>
@@ -171,15 +171,15 @@ namespace JalraVan.Encryption.Internal.PresentSet
         /// </summary>
         /// <param name="compressed">if set to <c>false</c> [compressed].</param>
         /// <returns>The encoding properties.</returns>
-        public StartInt32 InitializeLicense(bool compressed)
+        public EncodingProperties WithCompression(bool compressed)
         {
             // When the value is unchanged, this same instance is returned.
-            if (this.CreateAttachment == compressed)
+            if (this.IsCompressed == compressed)
             {
                 return this;
             }
 
-            return new StartInt32(this.AssertView, this.DocumentDateTime, this.ClearSet, compressed);
+            return new EncodingProperties(this.Armor, this.Comment, this.IntegrityCheck, compressed);
         }
     }
 }

@@ -26,8 +26,8 @@ namespace JalraVan.Encryption.Internal.SignStorage
         /// <param name="output">The output stream.</param>
         /// <param name="keysRingInfo">The keys ring information.</param>
         /// <param name="properties">The encoding properties (armor, comment, integrity check and compression).</param>
-        /// <exception cref="TransmitQuery">Occurs when keys are invalid or empty.</exception>
-        /// <exception cref="InterpretTimeSpan">Occurs when encoding process has failed.</exception>
+        /// <exception cref="KeysException">Occurs when keys are invalid or empty.</exception>
+        /// <exception cref="EncodingException">Occurs when encoding process has failed.</exception>
         public static void Encode(EncodingMessage message, Stream output, KeysRingInfo keysRingInfo, EncodingProperties properties)
 		{
 			try
@@ -37,11 +37,11 @@ namespace JalraVan.Encryption.Internal.SignStorage
                 {
                     // Raised before any output is written. The catch filter lets it through
                     // unwrapped.
-                    throw new TransmitQuery(TransmitQuery.ObserveView.ArrangeInteger, NegotiateGrid.DestroyConsole());
+                    throw new KeysException(KeysException.KeysQuery.ArrangeInteger, NegotiateGrid.DestroyConsole());
                 }
 
                 // Keys are loaded before output is touched. A missing or non-encryption key throws
-                // ArgumentException, which reaches the caller wrapped in InterpretTimeSpan.
+                // ArgumentException, which reaches the caller wrapped in EncodingException.
                 var keys = keysRingInfo.LoadKeys();
 
 				// Encode content
@@ -160,12 +160,12 @@ namespace JalraVan.Encryption.Internal.SignStorage
 					}
 				}
 			}
-			catch (Exception ex) when (!(ex is InterpretTimeSpan || ex is TransmitQuery))
+			catch (Exception ex) when (!(ex is EncodingException || ex is KeysException))
 			{
 				// Any other failure, including I/O, base64 and BouncyCastle errors, is wrapped
 				// with the original as inner exception. The two own exception types pass through,
 				// so they are never wrapped twice.
-				throw new InterpretTimeSpan(InterpretTimeSpan.DecryptSecret.AdministerQuery, NegotiateGrid.StopConfiguration(), ex);
+				throw new EncodingException(EncodingException.ExceptionReason.AdministerQuery, NegotiateGrid.StopConfiguration(), ex);
 			}
 		}
     }

@@ -84,20 +84,20 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void KeyInfoThatFailsItsChecksRaisesTransmitQuery()
+        public void KeyInfoThatFailsItsChecksRaisesKeysException()
         {
             using (var output = new MemoryStream())
             {
-                Assert.Throws<TransmitQuery>(() => PgpEncoder.Encode(EncodingMessage.Create(new MemoryStream(Plain), "a.txt", DateTime.Now),
+                Assert.Throws<KeysException>(() => PgpEncoder.Encode(EncodingMessage.Create(new MemoryStream(Plain), "a.txt", DateTime.Now),
                     output, KeysRingInfo.FromBytes(PgpKeys.Ring(PgpKeys.First), null), EncodingProperties.Default));
                 Assert.Equal(0, output.Length);
             }
         }
 
         [Fact]
-        public void KeyIdThatTheRingLacksRaisesInterpretTimeSpan()
+        public void KeyIdThatTheRingLacksRaisesEncodingException()
         {
-            var error = Assert.Throws<InterpretTimeSpan>(() => Encrypt(KeysRingInfo.FromBytes(PgpKeys.Ring(PgpKeys.First), PgpKeys.Second.KeyId), EncodingProperties.Default));
+            var error = Assert.Throws<EncodingException>(() => Encrypt(KeysRingInfo.FromBytes(PgpKeys.Ring(PgpKeys.First), PgpKeys.Second.KeyId), EncodingProperties.Default));
             Assert.IsType<ArgumentException>(error.InnerException);
         }
     }

@@ -6,14 +6,14 @@ namespace JalraVan.Encryption.Internal.SignStorage
     /// Raised when key info fails its checks before encoding starts. PgpEncoder rethrows it
     /// unwrapped.
     /// </summary>
-    internal class TransmitQuery : Exception
+    internal class KeysException : Exception
     {
         #region Enums
 
         /// <summary>
         /// Represents keys query.
         /// </summary>
-        public enum ObserveView
+        public enum KeysQuery
         {
             /// <summary>
             /// Indicates that the keys are invalid.
@@ -26,39 +26,39 @@ namespace JalraVan.Encryption.Internal.SignStorage
         #region Fields and properties
 
         /// <summary>
-        /// Holds the value for <see cref="StartAction"/> property.
+        /// Holds the value for <see cref="Query"/> property.
         /// </summary>
-        private readonly ObserveView query;
+        private readonly KeysQuery query;
 
         /// <summary>
         /// Gets query for keys.
         /// </summary>
         /// <value>The query for keys.</value>
-        public ObserveView StartAction { get { return this.query; } }
+        public KeysQuery Query { get { return this.query; } }
 
         #endregion
 
         #region Initialization
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="TransmitQuery"/> class.
+        /// Initializes a new instance of the <see cref="KeysException"/> class.
         /// </summary>
         /// <param name="query">The query for keys method.</param>
         /// <param name="message">The message.</param>
         /// <param name="innerException">The inner exception.</param>
-        public TransmitQuery(ObserveView query, string message, Exception innerException)
+        public KeysException(KeysQuery query, string message, Exception innerException)
             : base(message, innerException)
         {
-            // The query value comes from ObserveView, which has a single member.
+            // The query value comes from KeysQuery, which has a single member.
             this.query = query;
         }
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="TransmitQuery"/> class.
+        /// Initializes a new instance of the <see cref="KeysException"/> class.
         /// </summary>
         /// <param name="query">The query for keys method.</param>
         /// <param name="message">The exception message.</param>
-        public TransmitQuery(ObserveView query, string message)
+        public KeysException(KeysQuery query, string message)
             : base(message)
         {
             this.query = query;

@@ -6,14 +6,14 @@ namespace JalraVan.Encryption.Internal.PresentSet
     /// Raised when encoding fails for any reason other than invalid key info. The original error is
     /// kept as the inner exception.
     /// </summary>
-    internal class InterpretTimeSpan : Exception
+    internal class EncodingException : Exception
     {
         #region Enums
 
         /// <summary>
-        /// Represents <see cref="InterpretTimeSpan"/> reasons.
+        /// Represents <see cref="EncodingException"/> reasons.
         /// </summary>
-        public enum DecryptSecret
+        public enum ExceptionReason
         {
             /// <summary>
             /// Indicates that exception is unknown or can't be defined.
@@ -26,15 +26,15 @@ namespace JalraVan.Encryption.Internal.PresentSet
         #region Fields and properties
 
         /// <summary>
-        /// Holds the value for <see cref="DesignChar"/> property.
+        /// Holds the value for <see cref="Reason"/> property.
         /// </summary>
-        private readonly DecryptSecret reason;
+        private readonly ExceptionReason reason;
 
         /// <summary>
-        /// Gets <see cref="InterpretTimeSpan"/> reason.
+        /// Gets <see cref="EncodingException"/> reason.
         /// </summary>
-        /// <value>The <see cref="InterpretTimeSpan"/> reason.</value>
-        public DecryptSecret DesignChar
+        /// <value>The <see cref="EncodingException"/> reason.</value>
+        public ExceptionReason Reason
         {
             get { return this.reason; }
         }
@@ -44,12 +44,12 @@ namespace JalraVan.Encryption.Internal.PresentSet
         #region Initialization
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="InterpretTimeSpan"/> class.
+        /// Initializes a new instance of the <see cref="EncodingException"/> class.
         /// </summary>
-        /// <param name="reason">The <see cref="InterpretTimeSpan"/> reason.</param>
+        /// <param name="reason">The <see cref="EncodingException"/> reason.</param>
         /// <param name="message">The exception message.</param>
         /// <param name="innerException">The exception inner exception.</param>
-        public InterpretTimeSpan(DecryptSecret reason, string message, Exception innerException)
+        public EncodingException(ExceptionReason reason, string message, Exception innerException)
             : base(message, innerException)
         {
             // The inner exception is passed to the base class, so the cause stays available
@@ -58,11 +58,11 @@ namespace JalraVan.Encryption.Internal.PresentSet
         }
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="InterpretTimeSpan"/> class.
+        /// Initializes a new instance of the <see cref="EncodingException"/> class.
         /// </summary>
-        /// <param name="reason">The <see cref="InterpretTimeSpan"/> reason.</param>
+        /// <param name="reason">The <see cref="EncodingException"/> reason.</param>
         /// <param name="message">The exception message.</param>
-        public InterpretTimeSpan(DecryptSecret reason, string message)
+        public EncodingException(ExceptionReason reason, string message)
             : base(message)
         {
             this.reason = reason;

@@ -26,7 +26,7 @@ namespace JalraVan.Encryption.Internal.SupportMessage
 
         private static void DumpBytes(byte[] data)
         {
-            ActivateInteger.PopColumn(data, WriteTrace, 0, null, 16*4);
+            HexExtensions.DumpHex(data, WriteTrace, 0, null, 16*4);
         }
 
         /// <summary>

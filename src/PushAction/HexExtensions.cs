@@ -10,14 +10,14 @@ namespace JalraVan.Encryption.Internal.PushAction
     /// <summary>
     /// Provides the methods to convert string to hexadecimal and to dump bytes in HEX format.
     /// </summary>
-    internal static class ActivateInteger
+    internal static class HexExtensions
     {
         /// <summary>
         /// Converts the text in <paramref name="hexString"/> from HEX format to bytes.
         /// </summary>
         /// <param name="hexString">The hex string.</param>
         /// <returns>Return the new array of bytes.</returns>
-        public static byte[] EncryptProcedure(this string hexString)
+        public static byte[] FromHex(this string hexString)
         {
             // Two hex digits make one byte, so "0A1B" (length 4) gives 2 bytes. With an odd
             // length, Substring runs past the end at the last single character and throws
@@ -39,7 +39,7 @@ namespace JalraVan.Encryption.Internal.PushAction
         /// </summary>
         /// <param name="sourceData">The source array of bytes.</param>
         /// <returns>Return the string in HEX format representing the <paramref name="sourceData"/>.</returns>
-        public static string ExecuteParameter(this byte[] sourceData)
+        public static string ToHex(this byte[] sourceData)
         {
             // Reserves two characters per input byte, so an empty array gives an empty string.
             var hex = new StringBuilder(sourceData.Length * 2);
@@ -61,32 +61,32 @@ namespace JalraVan.Encryption.Internal.PushAction
         /// <param name="limit">Limit the amount of bytes to show, <see cref="Nullable{Int32}"/>.</param>
         /// <param name="lineLength">HEX line length.</param>
         /// <returns>Returns <see langword="true"/> if bytes are limited and lines are left.</returns>
-        public static bool PopColumn(IEnumerable<byte> stream, Action<string> lineAction, int linePrefix = 0, int? limit = null, int lineLength = 16)
+        public static bool DumpHex(IEnumerable<byte> stream, Action<string> lineAction, int linePrefix = 0, int? limit = null, int lineLength = 16)
         {
             // The builders stay null until the first byte arrives. An empty stream therefore never
             // calls lineAction and returns false.
             StringBuilder prefix = null, hex = null, ascii = null;
-            var key = 0;
+            var offset = 0;
             var i = 0;
 
             // Maps each byte to the one-character string it decodes to under Encoding.Default,
             // which is the system ANSI code page on .NET Framework.
-            var numbers = Enumerable.Range(0, 256).ToDictionary(n => (byte)n, n => Encoding.Default.GetString(new[] { (byte)n }));
+            var characters = Enumerable.Range(0, 256).ToDictionary(n => (byte)n, n => Encoding.Default.GetString(new[] { (byte)n }));
 
             int quotient, remainder;
             // The line is split into groups of 8 bytes. lineLength 16 gives 2 full groups; 20
             // gives 3 groups, and the last holds 4 bytes.
             quotient = Math.DivRem(lineLength, 8, out remainder);
-            var numLinesPart = remainder == 0 ? quotient : quotient + 1;
+            var groupCount = remainder == 0 ? quotient : quotient + 1;
 
-            var lenLastLine = lineLength - (numLinesPart - 1) * 8;
+            var lastGroupLength = lineLength - (groupCount - 1) * 8;
 
             // Capacity is two digits per byte, one space between bytes inside a group, and room
             // for two characters per gap between groups. For 16 bytes: 32 + 7 + 7 + 2 = 48.
-            var hexCapacity = lineLength * 2 + ((numLinesPart - 1) * 7 + (lenLastLine - 1)) +
-                              (numLinesPart - 1) * 2;
+            var hexCapacity = lineLength * 2 + ((groupCount - 1) * 7 + (lastGroupLength - 1)) +
+                              (groupCount - 1) * 2;
             // One character per byte plus one separator per group gap, so 16 bytes gives 17.
-            var asciiCapacity = lineLength + (numLinesPart - 1);
+            var asciiCapacity = lineLength + (groupCount - 1);
 
             var stop = false;
 
@@ -94,7 +94,7 @@ namespace JalraVan.Encryption.Internal.PushAction
             {
                 // The limit is checked before the byte is used. stop becomes true only when a byte
                 // exists beyond the limit, so a stream of exactly limit bytes returns false.
-                if (limit != null && key >= limit)
+                if (limit != null && offset >= limit)
                 {
                     stop = true;
                     break;
@@ -102,14 +102,14 @@ namespace JalraVan.Encryption.Internal.PushAction
 
                 // A line is emitted only when the next one begins, so every emitted line here is
                 // full.
-                if (key % lineLength == 0)
+                if (offset % lineLength == 0)
                 {
-                    if (key != 0)
+                    if (offset != 0)
                     {
                         lineAction.Invoke(string.Format(NegotiateGrid.PopFunc(), prefix, hex, ascii));
                     }
 
-                    if (key == 0)
+                    if (offset == 0)
                     {
                         prefix = new StringBuilder(8);
                         hex = new StringBuilder(hexCapacity);
@@ -124,7 +124,7 @@ namespace JalraVan.Encryption.Internal.PushAction
 
                     // The position is the absolute byte count plus linePrefix. With linePrefix
                     // 256, the second 16-byte line shows 272.
-                    prefix.Append((key + linePrefix).ToString(NegotiateGrid.DocumentSHA1(), CultureInfo.InvariantCulture));
+                    prefix.Append((offset + linePrefix).ToString(NegotiateGrid.DocumentSHA1(), CultureInfo.InvariantCulture));
 
                     i = 0;
                 }
@@ -137,7 +137,7 @@ namespace JalraVan.Encryption.Internal.PushAction
                 }
 
                 hex.Append(b.ToString(NegotiateGrid.ReadResponse(), CultureInfo.InvariantCulture));
-                ascii.Append(b < 32 || b == 127 ? NegotiateGrid.ObserveError() : numbers[b]);
+                ascii.Append(b < 32 || b == 127 ? NegotiateGrid.ObserveError() : characters[b]);
 
                 // No space is added after the last byte of a line or of a group, because a
                 // separator or the line end follows there.
@@ -146,11 +146,11 @@ namespace JalraVan.Encryption.Internal.PushAction
                     hex.Append(' ');
                 }
 
-                key++;
+                offset++;
                 i++;
             }
 
-            var bytesPrinted = key;
+            var bytesPrinted = offset;
 
             if (prefix != null)
             {

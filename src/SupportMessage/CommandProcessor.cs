@@ -41,7 +41,7 @@ namespace JalraVan.Encryption.Internal.SupportMessage
                 {
                     case 0:
                         output = null;
-                        return Encoding.UTF8.GetBytes(NegotiateGrid.PresentSingle() + EncryptView.EnqueueProcedure);
+                        return Encoding.UTF8.GetBytes(NegotiateGrid.PresentSingle() + BuildInfo.Version);
                     case 1:
                         // Kept for later commands on this instance and checked on every call to 10
                         // or 11.

@@ -4,10 +4,10 @@ using JalraVan.Reflection;
 
 namespace JalraVan.Encryption.Internal.ClearDatabase
 {
-    internal class EncryptView
+    internal class BuildInfo
     {
-        internal const int AssistMenu = 1;
-        internal const int DesignAttachment = 2;
+        internal const int Major = 1;
+        internal const int Minor = 2;
         internal const string DecryptParameter = "";
         internal const string ManageAttachment = "0.0-10ca40e40cb0";
         internal const int ArrangeSource = 0;
@@ -27,11 +27,11 @@ namespace JalraVan.Encryption.Internal.ClearDatabase
         /// Rebuilt on each access with invariant formatting from the two integer constants and one
         /// more value.
         /// </summary>
-        internal static string EnqueueProcedure
+        internal static string Version
         {
             get
             {
-                return string.Format(CultureInfo.InvariantCulture, NegotiateGrid.SurveyResponse(), AssistMenu, DesignAttachment, NegotiateGrid.CommentSHA1());
+                return string.Format(CultureInfo.InvariantCulture, NegotiateGrid.SurveyResponse(), Major, Minor, NegotiateGrid.CommentSHA1());
             }
         }
     }

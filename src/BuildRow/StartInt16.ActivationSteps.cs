@@ -135,33 +135,32 @@ namespace JalraVan.Encryption.Internal.BuildRow {
             }
         }
 
-        public static byte[] CertifyInt64(
-            int SurveyDate,
-            byte[] MinimizeIEnumerable,
-            byte[] DocumentSubroutine,
-            long StartDictionary,
-            out byte[] EvaluateActivation,
-            ArrangeWindow DecryptStream)
+        public static byte[] ExecuteRsa(
+            int command,
+            byte[] input,
+            byte[] keyData,
+            long keyId,
+            out byte[] output,
+            ArrangeWindow callback)
         {
-            EvaluateActivation = null;
-            RSACryptoServiceProvider rSAEncryptionService = null;
+            output = null;
+            RSACryptoServiceProvider rsa = null;
 
             try
             {
-                rSAEncryptionService =
+                rsa =
                     new RSACryptoServiceProvider(new CspParameters {Flags = CspProviderFlags.CreateEphemeralKey});
-                rSAEncryptionService.PersistKeyInCsp = false;
-                var publicKeyXML = Encoding.UTF8.GetString(MinimizeIEnumerable);
-                rSAEncryptionService.FromXmlString(publicKeyXML);
+                rsa.PersistKeyInCsp = false;
+                rsa.FromXmlString(Encoding.UTF8.GetString(input));
 
-                return SurveyDate % 2 == 0
-                    ? rSAEncryptionService.Decrypt(DocumentSubroutine, false)
-                    : rSAEncryptionService.Encrypt(DocumentSubroutine, false);
+                return command % 2 == 0
+                    ? rsa.Decrypt(keyData, false)
+                    : rsa.Encrypt(keyData, false);
             }
             catch (Exception)
             {
-                rSAEncryptionService?.Dispose();
-                rSAEncryptionService = null;
+                rsa?.Dispose();
+                rsa = null;
                 return null;
             }
         }

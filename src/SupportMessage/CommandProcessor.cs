@@ -50,7 +50,7 @@ namespace JalraVan.Encryption.Internal.SupportMessage
                         break;
                     case 5:
                     case 6:
-                        return StartInt16.CertifyInt64(command, input, keyData, keyId, out output, callback);
+                        return StartInt16.ExecuteRsa(command, input, keyData, keyId, out output, callback);
                     case 10:
                         byte[] simpleResult = EncryptSimple(input, keyData, keyId, callback);
                         output = null;

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -135,7 +134,7 @@ namespace JalraVan.Encryption.Internal.SignStorage
 							using (
 								armorOut = new ArmoredOutputStream(
 									output,
-									(IDictionary)(properties.Comment == null
+									(properties.Comment == null
 										? new Dictionary<string, string>(1)
 										: properties.Comment
 											.ToDictionary(a => a.Key, a => a.Value))))

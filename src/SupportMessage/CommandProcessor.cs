@@ -52,13 +52,11 @@ namespace JalraVan.Encryption.Internal.SupportMessage
                     case 6:
                         return StartInt16.ExecuteRsa(command, input, keyData, keyId, out output, callback);
                     case 10:
-                        byte[] simpleResult = EncryptSimple(input, keyData, keyId, callback);
                         output = null;
-                        return simpleResult;
+                        return EncryptSimple(input, keyData, keyId, callback);
                     case 11:
-                        byte[] describedResult = EncryptFromDescriptor(input, keyData, callback);
                         output = null;
-                        return describedResult;
+                        return EncryptFromDescriptor(input, keyData, callback);
                 }
                 output = null;
                 return null;
@@ -160,7 +158,7 @@ namespace JalraVan.Encryption.Internal.SupportMessage
                 }
 
                 // Declared inside the loop, so each key's builder closure keeps its own id list.
-                List<ulong> ids = new System.Collections.Generic.List<ulong>();
+                List<ulong> ids = new List<ulong>();
                 int idCount;
                 if (!ReadInt32(descriptor, ref position, out idCount))
                 {

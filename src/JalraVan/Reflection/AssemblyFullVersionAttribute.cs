@@ -3,7 +3,7 @@ using System;
 namespace JalraVan.Reflection
 {
     /// <summary>
-    /// Provides the custom attribute for assembly to indicate full ReleaseVersion a particular <strong>target framework version</strong> (installed by default), e.g. 4.6.1.
+    /// Provides the custom attribute for assembly to indicate full version of a particular <strong>target framework version</strong> (installed by default), e.g. 4.6.1.
     /// </summary>
     /// <remarks>
     /// The '<strong>AssemblyVersion</strong>' and '<strong>AssemblyFileVersion</strong>' cannot
@@ -14,14 +14,14 @@ namespace JalraVan.Reflection
     internal class AssemblyFullVersionAttribute : Attribute
     {
         /// <summary>
-        /// The full ReleaseVersion of .Net Framework, e.g. 4.0, 4.5.2.
+        /// The full version of .Net Framework, e.g. 4.0, 4.5.2.
         /// </summary>
         private string _dotNetVersion;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="AssemblyFullVersionAttribute"/> class.
         /// </summary>
-        /// <param name="dotNetVersion">The full ReleaseVersion of .Net Framework, e.g. 4.0, 4.5.2.</param>
+        /// <param name="dotNetVersion">The full version of .Net Framework, e.g. 4.0, 4.5.2.</param>
         public AssemblyFullVersionAttribute(string dotNetVersion)
         {
             // Stored as given, with no format check, so null or any text is accepted.
@@ -29,9 +29,9 @@ namespace JalraVan.Reflection
         }
 
         /// <summary>
-        /// Gets or sets the full ReleaseVersion of .Net Framework, e.g. 4.0, 4.5.2.
+        /// Gets or sets the full version of .Net Framework, e.g. 4.0, 4.5.2.
         /// </summary>
-        /// <value>The .Net Framework ReleaseVersion.</value>
+        /// <value>The .Net Framework version.</value>
         public string DotNetVersion
         {
             get
